@@ -1,0 +1,27 @@
+using System.Windows;
+using System.Windows.Input;
+
+namespace ElbeNor.View
+{
+    /// <summary>
+    /// Interaction logic for About.xaml
+    /// </summary>
+    public partial class About : Window
+    {
+        #region construct / destruct
+
+        public About()
+        {
+            this.InitializeComponent();
+        }
+        #endregion
+
+
+        private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            // Only presses on the bare window drag this borderless box.
+            if (e.Source is Window)
+                DragMove();
+        }
+    }
+}
