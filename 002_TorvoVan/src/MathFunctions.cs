@@ -16,6 +16,14 @@ namespace TorvoVan
         }
 
         /// <summary>
+        /// Rounds to a whole step with NormalRound, keeping the value as it is computed.
+        /// </summary>
+        public static double DoRound(double pValueToRound, int pRoundTo)
+        {
+            return DoRound(pValueToRound, pRoundTo, "R", RoundType.NormalRound);
+        }
+
+        /// <summary>
         /// Divides by the step, cuts the quotient to a whole count, multiplies back, then passes
         /// the result through pFormatString to drop floating noise. For example, 7.3 with step 0.5
         /// and RoundUp turns 14.6 into 15, giving 7.5; RoundDown gives 7.

@@ -159,7 +159,7 @@ namespace BrateNia
                     default:
                         {
                             // If it isn't at the end of a file with no information, or isn't a section header, it is part of a pair.
-                            string[] splitString = currentLine.Split(charSplitter);
+                            string[] splitString = currentLine.Split(charSplitter, 2);
 
                             if (splitString.Length > 1)
                             {

@@ -43,7 +43,7 @@ namespace BrateNia
 
                 while (tr.Peek() != -1)
                 {
-                    string[] splitString = tr.ReadLine().Split(charSplitter);
+                    string[] splitString = tr.ReadLine().Split(charSplitter, 2);
                     
                     // Lines without '=' are skipped; a repeated key makes Add throw and stops the
                     // load.

@@ -321,7 +321,7 @@ namespace BrateNia
                             var newAttachment = new ZALDERENFileAttachmentHeader {
                                 TypeOfAttachment = ofAttachType,
                                 Filename = coords[0],
-                                Description = coords[1],
+                                Description = coords[1].Trim(),
                                 AssociatedField = coords[2],
                                 Attachment = attachmentBase
                             };

@@ -33,9 +33,8 @@ namespace BrateNia {
         }
 
         private void Init() {
-            // Encoding.Default is the machine's ANSI code page, so SerialiseBody's text depends on
-            // the system settings.
-            Encoding = System.Text.Encoding.Default;
+            // ISO-8859-1 keeps every encrypted byte in SerialiseBody's text on any system.
+            Encoding = System.Text.Encoding.GetEncoding(FileEncryption.EncodingName);
             Info = new ZALDERENFileInfo();
             _store = new FileStore();
         }
@@ -202,7 +201,7 @@ namespace BrateNia {
         public override void LoadBody(string encryptedText) {
             FormFields.Clear();
             // The first decrypted line is the form title, and each later line is name=value.
-            using (var textReader = new StringReader(FileEncryption.Decrypt(encryptedText, Encoding.Default))) {
+            using (var textReader = new StringReader(FileEncryption.Decrypt(encryptedText, Encoding))) {
                 FormTitle = textReader.ReadLine();
 
                 while (textReader.Peek() != -1) {
@@ -301,7 +300,7 @@ namespace BrateNia {
             var newAttachment = new ZALDERENFileAttachmentHeader {
                 TypeOfAttachment = attachmentType,
                 Filename = coords[0],
-                Description = coords[1],
+                Description = coords[1].Trim(),
                 AssociatedField = coords[2],
                 Attachment = attachmentBase
             };
@@ -310,7 +309,7 @@ namespace BrateNia {
             }
 
             if (coords.Length > 4) {
-                newAttachment.OriginalFileName = coords[4];
+                newAttachment.OriginalDirectory = coords[4];
             }
 
             return newAttachment;

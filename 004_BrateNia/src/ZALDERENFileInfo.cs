@@ -279,7 +279,8 @@ namespace BrateNia
 
             // Entries are appended to one string, and each ends with "||". For example,
             // "a.png|Logo|Field1|300|42||".
-            string val = string.Format("{0}|{1}|{2}|{3}|{4}||", fileName, description, fieldName, startPos, length);
+            // An empty description is written as a space, since "||" ends an entry.
+            string val = string.Format("{0}|{1}|{2}|{3}|{4}||", fileName, string.IsNullOrEmpty(description) ? " " : description, fieldName, startPos, length);
             string attachments = GetValueForKey(key);
             SetValueForKey(key, attachments + val);
         }
@@ -361,7 +362,7 @@ namespace BrateNia
             int ind = fileInfoSection.IndexOf("\r\n");
             int strStart = 0;
             // Only lines ending in "\r\n" are parsed, and a final unterminated line is ignored.
-            // SummariseFileInfo ends every line with AppendLine, so its own output parses in full.
+            // SummariseFileInfo ends every line with "\r\n", so its own output parses in full.
             while (ind != -1 && ind < fileInfoSection.Length)
             {
                 // The line is split on the first '=' only, so values may contain '='. Keys and
@@ -389,7 +390,7 @@ namespace BrateNia
             {
                 // There is no escaping. A value containing a line break would be split into
                 // separate lines when it is read back.
-                sb.AppendLine(string.Format("{0} = {1}", key, _valueStore[key]));
+                sb.Append(string.Format("{0} = {1}\r\n", key, _valueStore[key]));
             }
 
             return sb.ToString();

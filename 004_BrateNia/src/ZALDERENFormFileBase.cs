@@ -8,7 +8,7 @@ using MiteNor.ZALDERENForms;
 
 namespace BrateNia
 {
-    public abstract class ZALDERENFormFileBase : ZALDERENFile
+    public abstract class ZALDERENFormFileBase : ZALDERENFile, IADLFile
     {
         public const string AdlformfileHeader = "ZALDERENForm File";
         private const string NL = "\r\n";

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Net;
 using System.Net.Sockets;
-using JalsaZo.StreamControllers;
 using JalsaZo.NonBlockingSockets;
 
 namespace JalsaZo.TCPConnector

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using JalsaZo.StreamControllers;
 using JalsaZo.NonBlockingSockets;
 
 namespace JalsaZo.TCPConnector
