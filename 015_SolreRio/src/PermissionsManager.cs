@@ -92,6 +92,8 @@ namespace SolreRio
 				}
 
 				string gXMLString = FileEncryption.DecryptZALDERENFile(_bFile);
+				// The XML was saved as UTF-8 bytes.
+				gXMLString = Encoding.UTF8.GetString(Encoding.GetEncoding("ISO8859-1").GetBytes(gXMLString));
 
 				using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
 				{
@@ -192,6 +194,8 @@ namespace SolreRio
 				{
 					gUserString = FileEncryption.Decrypt(gEncoding.GetBytes(gUserString));
 				}
+				// The XML was saved as UTF-8 bytes.
+				gUserString = Encoding.UTF8.GetString(gEncoding.GetBytes(gUserString));
 
 				using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
 				{

@@ -72,13 +72,13 @@ namespace JalsaZo.TCPConnector
         }
 
         /// <summary>
-        /// This throws once Disconnect has set m_Connector to null.
+        /// False once Disconnect has set m_Connector to null.
         /// </summary>
         public bool Connected
         {
             get
             {
-                return m_Connector.Connected;
+                return m_Connector != null && m_Connector.Connected;
             }
         }
 
@@ -303,6 +303,7 @@ namespace JalsaZo.TCPConnector
                             {
                                 //Handle disconnect requests from the other end immediately.
                                 DisconnectionDetected();
+                                TempPacket = new PacketHeader();
                             }
                             else
                             {

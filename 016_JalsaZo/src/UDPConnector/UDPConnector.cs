@@ -279,7 +279,7 @@ namespace JalsaZo.UDPConnector {
 
                         string lResponse = string.Empty;
                         if (ReceiveUDPMessage(UDP_CLIENT_REQUEST_START, UDP_CLIENT_REQUEST_END, pTimeout, ref pRemoteEndPoint, ref lResponse)) {
-                            lResponse = pSecurity.EncryptString(lResponse);
+                            lResponse = pSecurity.DecryptString(GetMessageSubSection(lResponse, UDP_CLIENT_REQUEST_START, UDP_CLIENT_REQUEST_END));
                             Log("Auth string received.");
                             SendMessage("Response received.", JalsaZo.MessageEventArgs.MessageType.CurrentAction);
                             if (lResponse.IndexOf(UDP_SERVER_AUTH_SUCCEEDED) > -1) {
@@ -414,7 +414,7 @@ namespace JalsaZo.UDPConnector {
                     if (ReceiveUDPMessage(UDP_SERVER_REQUEST_START, UDP_SERVER_REQUEST_END, m_Timeout, ref lServerRequestEndPoint, ref lRequest))
                     {
                         //Received a request - now authenticate..
-                        lRequest = m_Security.EncryptString(GetMessageSubSection(lRequest, UDP_AUTH_START, UDP_AUTH_END));
+                        lRequest = GetMessageSubSection(m_Security.DecryptString(GetMessageSubSection(lRequest, UDP_SERVER_REQUEST_START, UDP_SERVER_REQUEST_END)), UDP_AUTH_START, UDP_AUTH_END);
                         Log("Auth string received.");
                         if (m_Authenticator.Authenticate(lRequest))
                         {

@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using ElneVo;
+using Xunit;
+
+namespace MiraTix.Tests.ElneVo
+{
+    public class LoggingTests
+    {
+        [Fact]
+        public void WritesTheDaysFileFilteredByLevel()
+        {
+            using (var dir = new TempFolder())
+            {
+                var logger = DebugLogger.Logger;
+                var (level, folder) = (logger.LogLevel, logger.LogDirectory);
+                try
+                {
+                    logger.LogDirectory = dir.Path;
+                    logger.LogLevel = LogLevel.Standard;
+                    string file = Path.Combine(dir.Path, DateTime.Now.ToString("dd-MM-yyyy") + ".log");
+                    // Each message is written by its own thread: wait for one before the next.
+                    Func<string, bool> logged = text => LoopbackServer.WaitFor(() => File.Exists(file) && File.ReadAllText(file).Contains(text));
+                    logger.Append("prog", "kept error", LogLevel.Error);
+                    Assert.True(logged("|Log From prog:kept error"));
+                    logger.Append("prog", "dropped debug", LogLevel.Debug);
+                    global::TorvoVan.Log.Print("dropped user debugging");
+                    logger.Append("prog", "kept minimal", LogLevel.Minimal);
+                    Assert.True(logged("kept minimal"));
+                    System.Threading.Thread.Sleep(300);
+                    Assert.DoesNotContain("dropped", File.ReadAllText(file));
+
+                    logger.LogLevel = LogLevel.DEBUG;
+                    global::TorvoVan.Log.Print("user debugging shown");
+                    Assert.True(logged("user debugging shown"));
+                }
+                finally
+                {
+                    logger.LogLevel = level;
+                    logger.LogDirectory = folder;
+                }
+            }
+        }
+
+        [Fact]
+        public void NamesOfOneStepShareItsValueAndParseByName()
+        {
+            Assert.Equal(LogLevel.Off, LogLevel.None);
+            Assert.Equal(LogLevel.Off, (LogLevel)Enum.Parse(typeof(LogLevel), "OFF", true));
+            Assert.Equal(LogLevel.Debug, LogLevel.UserDebugging);
+            Assert.True(LogLevel.Error < LogLevel.Minimal && LogLevel.Minimal < LogLevel.Standard && LogLevel.Standard < LogLevel.Debug);
+            Assert.True(LogLevel.DeviceSync > LogLevel.Debug && LogLevel.DeviceSync < LogLevel.FULL);
+            Assert.Equal(LogLevel.Standard, (LogLevel)Enum.Parse(typeof(LogLevel), "standard", true));
+        }
+    }
+}
