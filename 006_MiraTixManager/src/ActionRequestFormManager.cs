@@ -95,7 +95,7 @@ namespace MiraTix.Manager
             if (width == -1 || height == -1)
                 return image;
 
-            if (height == image.Height && height == image.Width)
+            if (height == image.Height && width == image.Width)
                 return image;
 
             Image resized;

@@ -307,8 +307,8 @@ namespace MiraTix.Manager
               }
               else
               {
-                // i only runs from 1 to 3 here, so this test is always true.
-                if (i != 4)
+                // The fourth part (i == 3) must not overwrite the state slot.
+                if (i != 3)
                 {
                   strAddressValues[i] = strValue;
                 }

@@ -40,7 +40,7 @@ namespace MiraTix.Manager
 
         /// <summary>
         /// Empty photo paths returned by GetImage are dropped, so the list returned can be shorter
-        /// than the list passed in. Both folders get a trailing backslash because GetImage joins
+        /// than the list passed in. Both folders get a trailing separator because GetImage joins
         /// names to them by plain concatenation.
         /// </summary>
         private static List<string> GetImageFiles(IEnumerable<string> imageList, string localFolder, string photosFolder, string suggestDestFileNamePrefix="")
@@ -53,8 +53,8 @@ namespace MiraTix.Manager
             {
                 Directory.CreateDirectory(photosFolder);
             }
-            localFolder = localFolder.EndsWith(@"\") ? localFolder : localFolder + @"\";
-            photosFolder = photosFolder.EndsWith(@"\") ? photosFolder : photosFolder + @"\";
+            localFolder = localFolder.EndsWith(Path.DirectorySeparatorChar.ToString()) ? localFolder : localFolder + Path.DirectorySeparatorChar;
+            photosFolder = photosFolder.EndsWith(Path.DirectorySeparatorChar.ToString()) ? photosFolder : photosFolder + Path.DirectorySeparatorChar;
             return imageList.Select(imageFilename=>GetImage(imageFilename, localFolder, photosFolder,suggestDestFileNamePrefix)).Where(imageFilePath=> !string.IsNullOrWhiteSpace(imageFilePath)).ToList();
         }
 
@@ -102,7 +102,7 @@ namespace MiraTix.Manager
         private static string GetImage(string imageFilePath, string localFolder, string photoFolder,
             string suggestDestFileNamePrefix)
         {
-            string imageFileName = IOWrapper.SafeFileName(InternalToolKit.File.FileFunctions.GetFileNameOnly(imageFilePath),"-");
+            string imageFileName = IOWrapper.SafeFileName(FileFunctions.GetFileNameOnly(imageFilePath),"-");
             string migratedFileName = photoFolder + SafeImageFileName(imageFileName,photoFolder,suggestDestFileNamePrefix);
             string localFileName = localFolder + imageFileName;
 
@@ -132,11 +132,9 @@ namespace MiraTix.Manager
 
         private static void DeleteImageFiles(IEnumerable<string> pImageList, string pLocalFolder)
         {
-            // LastIndexOf keeps the leading backslash, so "a\b\c.jpg" gives "\c.jpg", which is
-            // then joined directly onto the folder. pLocalFolder must therefore not end with a
-            // backslash.
-            foreach (string fileNameE in pImageList.Select(strImageFilename => strImageFilename.Remove(0, strImageFilename.LastIndexOf(@"\"))).Where(strFilename => File.Exists(pLocalFolder + strFilename)))
-                File.Delete(pLocalFolder + fileNameE);
+            // Only the file name of each entry is kept and looked for in the local folder.
+            foreach (string fileNameE in pImageList.Select(strImageFilename => Path.Combine(pLocalFolder, FileFunctions.GetFileNameOnly(strImageFilename))).Where(File.Exists))
+                File.Delete(fileNameE);
         }
 
         private static void GetRoomInfo(Property property, string importFolder, string pPhotosFolder)
@@ -157,7 +155,7 @@ namespace MiraTix.Manager
             foreach (ItemRecord itm in property.Rooms[roomIndex].Items)
             {
                 // get the property form name & appendTo address lines to uniquely identify images
-                string appendTo = InternalToolKit.File.FileFunctions.GetFileNameOnly(property.LocalPCFilePath);
+                string appendTo = FileFunctions.GetFileNameOnly(property.LocalPCFilePath);
                 if (string.IsNullOrWhiteSpace(appendTo))
                 {
                     appendTo = AddressType.GetAddressLine1(property.Address.Value);
@@ -199,7 +197,7 @@ namespace MiraTix.Manager
         
         /// <summary>
         /// The folder is split from the file name only so the four-argument overload can join them
-        /// again with a backslash. The "create form file" result is discarded here.
+        /// again. The "create form file" result is discarded here.
         /// </summary>
         public static Property LoadProperty(string importFullFileName, string photosFolder)
         {
@@ -222,7 +220,7 @@ namespace MiraTix.Manager
         /// </summary>
         public static Property LoadProperty(string importFileName, string importFolder, string photosFolder, ref bool createZALDERENFormFile)
         {
-            Property property = LoadPropertyFromFile(importFolder + "\\" + importFileName);
+            Property property = LoadPropertyFromFile(Path.Combine(importFolder, importFileName));
             if (string.IsNullOrWhiteSpace(photosFolder))
             {
                 photosFolder = GetPhotosFolderFromProperty(property);    
@@ -275,8 +273,8 @@ namespace MiraTix.Manager
                     DeleteActionImages(itmE.AgentActions, pImportFolder);
                 }
             }
-            if (File.Exists(pImportFolder + "\\" + pImportFileName))
-                File.Delete(pImportFolder + "\\" + pImportFileName);
+            if (File.Exists(Path.Combine(pImportFolder, pImportFileName)))
+                File.Delete(Path.Combine(pImportFolder, pImportFileName));
         }
     }
 }

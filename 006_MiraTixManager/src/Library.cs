@@ -89,7 +89,7 @@ namespace MiraTix.Manager
         {
             get
             {
-                return Items.FindAll(li => ((li.MobileFileTask != ZALDERENMobile.ZALDERENTask.None) && !li.IsDeleted));
+                return Items.FindAll(li => ((li.MobileFileTask != LibraryItem.enumMobileFileTask.NoTask) && !li.IsDeleted));
             }
         }
         [XmlIgnore]

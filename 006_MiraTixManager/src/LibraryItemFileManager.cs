@@ -917,11 +917,11 @@ namespace MiraTix.Manager
         {
             // XmlSerializer cannot put a list into an attribute, so the list is written and read
             // through this string form.
-            get { return Utils.ConvertListOfStringToXMLSafeString(m_TitleMatches); }
+            get { return TorvoVan.Utils.ConvertListOfStringToXMLSafeString(m_TitleMatches); }
             // If the TitleMatches attribute is absent this setter is not called, and the empty
             // list from the constructor remains. When it is present the whole list is replaced,
             // not added to.
-            set { m_TitleMatches = Utils.ConvertXMLSafeStringToListOfString(value); }
+            set { m_TitleMatches = TorvoVan.Utils.ConvertXMLSafeStringToListOfString(value); }
         }
 
         /// <summary>
@@ -933,8 +933,8 @@ namespace MiraTix.Manager
         {
             // OtherNames makes the same string round trip. With no OtherNames attribute in the
             // XML, _otherNames stays null.
-            get { return Utils.ConvertListOfStringToXMLSafeString(_otherNames); }
-            set { _otherNames = Utils.ConvertXMLSafeStringToListOfString(value); }
+            get { return TorvoVan.Utils.ConvertListOfStringToXMLSafeString(_otherNames); }
+            set { _otherNames = TorvoVan.Utils.ConvertXMLSafeStringToListOfString(value); }
         }
         #endregion XML Public Properties
 

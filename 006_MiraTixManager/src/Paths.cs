@@ -105,7 +105,16 @@ namespace MiraTix.Manager
       if (!dInfo.Exists)
         dInfo.Create();
 
-      DirectorySecurity dSecurity = dInfo.GetAccessControl();
+      DirectorySecurity dSecurity;
+      try
+      {
+        dSecurity = dInfo.GetAccessControl();
+      }
+      catch (PlatformNotSupportedException)
+      {
+        // No access control lists on this platform: the folder keeps the file system's rights.
+        return false;
+      }
       SecurityIdentifier identity = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
       var rights = FileSystemRights.Modify;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using BrateNia.File;
 using System.Xml.Schema;
-using MiraTix.Equipment;
 using System.Xml;
 using System.Windows.Forms;
 using BrateNia;

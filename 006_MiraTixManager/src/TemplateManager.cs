@@ -411,8 +411,8 @@ namespace MiraTix.Manager
 
             if (codeAndVersion.Length > 1)
             {
-                // "@Latest" is written only when the array has a version slot.
-                codeAndVersion[1] = "@Latest";
+                // "Latest" is written only when the array has a version slot.
+                codeAndVersion[1] = "Latest";
             }
 
             return codeAndVersion;

@@ -324,7 +324,7 @@ namespace MiraTix.Manager
             }
 
             // FileMode.Create truncates any existing file before the header and data are written.
-            using (var fs = new FileStream(UserSettingsPath + "\\" + USER_SETTINGS_FILE, FileMode.Create))
+            using (var fs = new FileStream(Path.Combine(UserSettingsPath, USER_SETTINGS_FILE), FileMode.Create))
             {
                 const string header = "MiraTix User Settings File\r\n";
                 byte[] encHeader = System.Text.Encoding.GetEncoding("ISO8859-1").GetBytes(header);
@@ -418,7 +418,7 @@ namespace MiraTix.Manager
                 encryptedData = FileEncryption.Encrypt(encryptedData);
 
                 // Write file
-                fileStream = new FileStream(UserSettingsPath + "\\" + USER_EMAIL_CONTACTS_FILE, FileMode.Create);
+                fileStream = new FileStream(Path.Combine(UserSettingsPath, USER_EMAIL_CONTACTS_FILE), FileMode.Create);
                 const string header = "MiraTix User Email Contacts File\r\n";
                 var encHeader = System.Text.Encoding.GetEncoding("ISO8859-1").GetBytes(header);
                 fileStream.Write(encHeader, 0, encHeader.Length);

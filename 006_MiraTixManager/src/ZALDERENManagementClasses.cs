@@ -515,18 +515,18 @@ namespace MiraTix.Manager
             return retval;
             }
 
-        public string GetDefaultPropertyTemplate( String formName, MiraTix.Common.MobilePropertyType type = MiraTix.Common.MobilePropertyType.Default )
+        public string GetDefaultPropertyTemplate( String formName, MobilePropertyType type = MobilePropertyType.Default )
             {
             switch( type )
                 {
-                case MiraTix.Common.MobilePropertyType.Start:
+                case MobilePropertyType.Start:
                     return GetStartPropertyTemplate( formName );
-                case MiraTix.Common.MobilePropertyType.End:
+                case MobilePropertyType.End:
                     return GetEndPropertyTemplate( formName );
                 default:
                 // The default label sits above Default, so any other enum value also gets the
                 // default template.
-                case MiraTix.Common.MobilePropertyType.Default:
+                case MobilePropertyType.Default:
                     return GetPropertyTemplate( formName, true);
                 }
             }

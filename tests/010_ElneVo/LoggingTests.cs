@@ -7,6 +7,12 @@ namespace MiraTix.Tests.ElneVo
 {
     public class LoggingTests
     {
+        private static bool SleepTrue()
+        {
+            System.Threading.Thread.Sleep(300);
+            return true;
+        }
+
         [Fact]
         public void WritesTheDaysFileFilteredByLevel()
         {
@@ -20,14 +26,14 @@ namespace MiraTix.Tests.ElneVo
                     logger.LogLevel = LogLevel.Standard;
                     string file = Path.Combine(dir.Path, DateTime.Now.ToString("dd-MM-yyyy") + ".log");
                     // Each message is written by its own thread: wait for one before the next.
-                    Func<string, bool> logged = text => LoopbackServer.WaitFor(() => File.Exists(file) && File.ReadAllText(file).Contains(text));
+                    // A writer closes the file just after its text shows: give it that moment.
+                    Func<string, bool> logged = text => LoopbackServer.WaitFor(() => File.Exists(file) && File.ReadAllText(file).Contains(text)) && SleepTrue();
                     logger.Append("prog", "kept error", LogLevel.Error);
                     Assert.True(logged("|Log From prog:kept error"));
                     logger.Append("prog", "dropped debug", LogLevel.Debug);
                     global::TorvoVan.Log.Print("dropped user debugging");
                     logger.Append("prog", "kept minimal", LogLevel.Minimal);
                     Assert.True(logged("kept minimal"));
-                    System.Threading.Thread.Sleep(300);
                     Assert.DoesNotContain("dropped", File.ReadAllText(file));
 
                     logger.LogLevel = LogLevel.DEBUG;

@@ -105,10 +105,10 @@ namespace MiraTix.Manager.Updating
 
             switch (pMessageType)
             {
-                case AutoUpdate.MessageType.Info:
+                case AutoUpdate.MessageType.Progress:
                     switch (pProcessStage)
                     {
-                        case AutoUpdate.UpdateProcessStage.ApplyingPackages:
+                        case AutoUpdate.UpdateProcessStage.WaitingForRestart:
                             try
                             {
                                 // The flag is removed before UpdatePending fires, so handlers see
@@ -124,7 +124,7 @@ namespace MiraTix.Manager.Updating
                                 DebugLogger.Logger.Append(ex.Message + "\n\nStack Trace:\n" + Environment.StackTrace, LogLevel.Error);
                             }
                             break;
-                        case AutoUpdate.UpdateProcessStage.ProcessFinished:
+                        case AutoUpdate.UpdateProcessStage.Finished:
                             try
                             {
                                 RemoveUpdateRunningFlag();
@@ -134,10 +134,10 @@ namespace MiraTix.Manager.Updating
                                 DebugLogger.Logger.Append(ex.Message + "\n\nStack Trace:\n" + Environment.StackTrace, LogLevel.Error);
                             }
                             break;
-                        case AutoUpdate.UpdateProcessStage.DownloadingFile:
-                        case AutoUpdate.UpdateProcessStage.DownloadingPackage:
-                        case AutoUpdate.UpdateProcessStage.GettingDownloadList:
-                        case AutoUpdate.UpdateProcessStage.ReadingLocalFileList:
+                        case AutoUpdate.UpdateProcessStage.DownloadingMasterList:
+                        case AutoUpdate.UpdateProcessStage.ComparingLists:
+                        case AutoUpdate.UpdateProcessStage.DownloadingUpdates:
+                        case AutoUpdate.UpdateProcessStage.ApplyingUpdates:
                             // Rewritten on every progress message in these stages. This refreshes
                             // the timestamp and keeps the one-minute window in
                             // isUpdateAlreadyRunning open while downloading.
