@@ -254,17 +254,27 @@ namespace ValdaTra
             }
         }
         /// <summary>
+        /// The machine-wide "Install Folder" value of the forms program.
+        /// </summary>
+        private static String ZALDERENFormsInstallFolder
+        {
+            get
+            {
+                return RegistryAccessor.getLocalMachineValueForRegistyKey(String.Format(Environment.Is64BitOperatingSystem ? ZALDERENProgKeyx64 : ZALDERENProgKey, ZALDERENForms), InstallFolder);
+            }
+        }
+
+        /// <summary>
         /// Resolution order is the machine-wide "Install Folder" value first, then the data folder.
-        /// This getter and ZALDERENFormsDataFolder read each other, so an empty registry value with
-        /// no ZALDERENSystem.ini in the current directory resolves to empty rather than recursing
-        /// further.
+        /// ZALDERENFormsDataFolder reads the registry value itself, so an empty registry value with
+        /// no ZALDERENSystem.ini in the current directory resolves to empty.
         /// </summary>
         public static String ZALDERENFormsFolder
         {
             get
             {
                 // Check at Windows registry
-                String value = RegistryAccessor.getLocalMachineValueForRegistyKey(String.Format(Environment.Is64BitOperatingSystem ? ZALDERENProgKeyx64 : ZALDERENProgKey, ZALDERENForms), InstallFolder);
+                String value = ZALDERENFormsInstallFolder;
                 if (!String.IsNullOrWhiteSpace(value)) 
                 {
                     return value; 
@@ -409,11 +419,11 @@ namespace ValdaTra
             get
             {
                 string value = string.Empty;
-                FileInfo info = new FileInfo(ZALDERENFormsFolder + @"\ZALDERENSystem.ini");
+                FileInfo info = new FileInfo(ZALDERENFormsInstallFolder + @"\ZALDERENSystem.ini");
                 if (info.Exists)
                 {
                     File.Copy(info.FullName, info.Directory + @"\CopyZALDERENSystem.ini", true);
-                    info = new FileInfo(ZALDERENFormsFolder + @"\CopyZALDERENSystem.ini");
+                    info = new FileInfo(ZALDERENFormsInstallFolder + @"\CopyZALDERENSystem.ini");
                 }
                 else
                 {

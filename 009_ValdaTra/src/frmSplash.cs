@@ -145,7 +145,7 @@ namespace ValdaTra
             String sNumber = string.Format("{0}.{1}.{2}", sNumbers[0], sNumbers[1], sNumbers[2]);
             VersionNumber versionNumber = new VersionNumber(sNumber);
 
-            if (versionNumber.CompareTo(ADLFORMS_MIN_VER) != -1)
+            if (versionNumber.CompareTo(ADLFORMS_MIN_VER) >= 0)
                 return true;
 
             MessageBox.Show(string.Format("The minimum version of ZALDERENForms required to use MiraTix is version {0}\n" +
@@ -180,7 +180,7 @@ namespace ValdaTra
             if (isZALDERENFormsInstalled && m_ZALDERENFormsVersion.Length > 0)
                 return true;
 
-            DialogResult dlgResult = MessageBox.Show("ZALDERENForms has not been detected on your system. ZALDERENForms must be installed for MiraTix to work.\\n\\nWould you like to install ZALDERENForms now?",
+            DialogResult dlgResult = MessageBox.Show("ZALDERENForms has not been detected on your system. ZALDERENForms must be installed for MiraTix to work.\n\nWould you like to install ZALDERENForms now?",
                 "ZALDERENForms Not Detected", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 
             if (dlgResult == DialogResult.Yes)
@@ -360,7 +360,7 @@ namespace ValdaTra
                 {
                     m_PermissionManager.LogoffUser(user.UserID);
                 }
-                MessageBox.Show("An error occurred while attempting to login.\\nError Message:\\n" + ex.Message);
+                MessageBox.Show("An error occurred while attempting to login.\nError Message:\n" + ex.Message);
                 shutdown();
             }
         }
@@ -486,6 +486,9 @@ namespace ValdaTra
         private void LoginDone()
         {
             loadRegistrations();
+            // Loading failed and shutdown has been called.
+            if (_ZenriTos == null)
+                return;
             //there are no regos yet, so ZALDERENForms has to be started to create them
             if (_ZenriTos.Count == 0)
             {

@@ -14,8 +14,8 @@ namespace MiraTix.Tests.JalsaZo
     /// <summary>A cipher that changes the text, so a missing decryption shows.</summary>
     internal class ReversingSecurity : ASecurity
     {
-        public override byte[] EncryptBytes(byte[] pData) => pData.Reverse().ToArray();
-        public override byte[] DecryptBytes(byte[] pData) => pData.Reverse().ToArray();
+        public override byte[] EncryptBytes(byte[] pData) => Enumerable.Reverse(pData).ToArray();
+        public override byte[] DecryptBytes(byte[] pData) => Enumerable.Reverse(pData).ToArray();
         public override string EncryptString(string pData) => Convert.ToBase64String(EncryptBytes(Encoding.UTF8.GetBytes(pData)));
         public override string DecryptString(string pData) => Encoding.UTF8.GetString(DecryptBytes(Convert.FromBase64String(pData)));
     }
