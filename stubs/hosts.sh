@@ -2,6 +2,7 @@
 # Source it from the repository root after building:  . stubs/hosts.sh
 # - installs the forms program stand-in (registry value, ini, data folder, LD.txt) into $MIRATIX_HOSTS/ZALDERENForms;
 # - puts the programs the launcher starts by their quoted names on PATH;
+# - puts the updater's file copier and the launcher on PATH by the names the updater uses;
 # - marks the desktop app as installed beside the launcher.
 export MONO_IOMAP=all
 export MIRATIX_HOSTS="${MIRATIX_HOSTS:-${TMPDIR:-/tmp}/miratix-hosts}"
@@ -17,6 +18,10 @@ done
 printf '#!/bin/sh\nexec mono "%s/../013_DaldaNor/bin/Debug/net48/DaldaNor.exe" "$@"\n' "$_stubs" > "$MIRATIX_HOSTS/bin/\"DaldaNor\""
 chmod +x "$MIRATIX_HOSTS/bin/\"DaldaNor\""
 ln -sf "$MIRATIX_HOSTS/bin/\"DaldaNor\"" "$MIRATIX_HOSTS/bin/\"\"DaldaNor\"\""
+# The updater hands over to the file copier, which restarts the launcher by name.
+printf '#!/bin/sh\nexec mono "%s/ZALDERENSilentFileCopier/bin/Debug/net48/ZALDERENSilentFileCopier.exe" "$@"\n' "$_stubs" > "$MIRATIX_HOSTS/bin/ZALDERENSilentFileCopier"
+printf '#!/bin/sh\nexec mono "%s/../009_ValdaTra/bin/Debug/net48/ValdaTra.exe" "$@"\n' "$_stubs" > "$MIRATIX_HOSTS/bin/ValdaTra"
+chmod +x "$MIRATIX_HOSTS/bin/ZALDERENSilentFileCopier" "$MIRATIX_HOSTS/bin/ValdaTra"
 _launcher="$_stubs/../009_ValdaTra/bin/Debug/net48"
 [ -e "$_launcher/ElbeNor.exe" ] || cp "$_stubs/started-program.sh" "$_launcher/ElbeNor.exe"
 export PATH="$MIRATIX_HOSTS/bin:$PATH"

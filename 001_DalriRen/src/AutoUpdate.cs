@@ -882,7 +882,7 @@ namespace DalriRen
                     break;
                 }
 
-                if (!File.Exists(Path.Combine(m_UpdateFolderPath, fvdFile.Name)))
+                if (!File.Exists(fvdFile.FileName))
                 {
                     continue;
                 }
@@ -940,7 +940,7 @@ namespace DalriRen
                     break;
                 }
 
-                if (!File.Exists(Path.Combine(m_UpdateFolderPath, dfvdFile.Name)))
+                if (!File.Exists(dfvdFile.FileName))
                 {
                     continue;
                 }
@@ -1005,7 +1005,7 @@ namespace DalriRen
                     break;
                 }
 
-                if (!File.Exists(Path.Combine(m_UpdateFolderPath, efvdFile.Name)))
+                if (!File.Exists(efvdFile.FileName))
                 {
                     continue;
                 }
@@ -1256,9 +1256,10 @@ namespace DalriRen
             {
                 try
                 {
-                    string folderName = pDestinationPath.Remove(pDestinationPath.LastIndexOf("\\", StringComparison.Ordinal) + 1, pDestinationPath.Length - (pDestinationPath.LastIndexOf("\\", StringComparison.Ordinal) + 1));
+                    // Paths are joined with "\\", which is not a separator on every platform.
+                    string folderName = Path.GetDirectoryName(pDestinationPath.Replace('\\', Path.DirectorySeparatorChar));
 
-                    if (!Directory.Exists(folderName))
+                    if (!string.IsNullOrEmpty(folderName) && !Directory.Exists(folderName))
                     {
                         Directory.CreateDirectory(folderName);
                     }

@@ -123,8 +123,8 @@ namespace DaldaNor
             if (silentMode)
             {
                 // In silent mode there is no message loop. Main returns after Start, and the
-                // process exits through HandleUpdateProgressMessage when the WrapUp stage reports
-                // InformAndFinish.
+                // process exits through HandleUpdateProgressMessage when the Finished stage is
+                // reported.
                 UpdateManager manager = new UpdateManager(
                     new AutoUpdate.HandleUpdateProgressMessage(HandleUpdateProgressMessage),
                     Application.StartupPath + @"\" + OUTSTANDING_FILE_LIST_FILENAME,
@@ -160,20 +160,20 @@ namespace DaldaNor
         /// <summary>
         /// Handles progress messages from the auto-update framework
         /// </summary>
-        private static void HandleUpdateProgressMessage(AutoUpdate.MessageType pMessageType, AutoUpdate.UpdateProcessStage pProcessStage, string pMessage, int pPercentageComplete)
+        internal static void HandleUpdateProgressMessage(AutoUpdate.MessageType pMessageType, AutoUpdate.UpdateProcessStage pProcessStage, string pMessage, int pPercentageComplete)
         {
             switch (pMessageType)
             {
                 case AutoUpdate.MessageType.Error:
                     MessageBox.Show("Error thrown running MiraTix Auto-Update\n\n" + pMessage, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                // Only InformAndFinish at WrapUp ends the run. Other message types and stages fall
+                // Only the Finished stage ends the run. Other message types and stages fall
                 // through without action.
-                case AutoUpdate.MessageType.InformAndFinish:
-                    if (pProcessStage == AutoUpdate.UpdateProcessStage.WrapUp)
+                case AutoUpdate.MessageType.Progress:
+                    if (pProcessStage == AutoUpdate.UpdateProcessStage.Finished)
                     {
                         // Write updated files when system exits
-                        bool updateFilesPresent = File.Exists(OUTSTANDING_FILE_LIST_FILENAME);
+                        bool updateFilesPresent = File.Exists(Application.StartupPath + @"\" + OUTSTANDING_FILE_LIST_FILENAME);
                         if (updateFilesPresent || m_RestartMiraTix)
                         {
                             // Waits two seconds before starting the copier.

@@ -20,9 +20,9 @@ namespace MiraTix.Tests.Launcher
         }
 
         /// <summary>Runs a program under Mono and waits for it.</summary>
-        internal static void Run(string exe, string arguments, string path = null)
+        internal static void Run(string exe, string arguments, string path = null, string folder = null)
         {
-            var start = new ProcessStartInfo("mono", $"\"{exe}\" {arguments}") { UseShellExecute = false };
+            var start = new ProcessStartInfo("mono", $"\"{exe}\" {arguments}") { UseShellExecute = false, WorkingDirectory = folder ?? "" };
             if (path != null) start.EnvironmentVariables["PATH"] = path + ":" + start.EnvironmentVariables["PATH"];
             using (var process = Process.Start(start))
                 Assert.True(process.WaitForExit(60000));
