@@ -145,12 +145,10 @@ namespace MiraTix.DeviceCommunication
                             li.MobileFileTask = MiraTix.Manager.LibraryItem.enumMobileFileTask.UpLoaded;
                             // delete the local copy   
                             if (
-                                File.Exists(_UserProfile.CurrentUserSettings.MobileInspectionPath + "\\" +
-                                            li.MobileFileName))
-                                File.Delete(_UserProfile.CurrentUserSettings.MobileInspectionPath + "\\" +
-                                            li.MobileFileName);
+                                File.Exists(Path.Combine(_UserProfile.CurrentUserSettings.MobileInspectionPath, li.MobileFileName)))
+                                File.Delete(Path.Combine(_UserProfile.CurrentUserSettings.MobileInspectionPath, li.MobileFileName));
                         }
-                        else if (!File.Exists(_UserProfile.CurrentUserSettings.MobileInspectionPath + "\\" + li.MobileFileName))
+                        else if (!File.Exists(Path.Combine(_UserProfile.CurrentUserSettings.MobileInspectionPath, li.MobileFileName)))
                         {
                             // With no local file there is nothing to send, so the item loses its
                             // mobile flag instead of staying pending.
@@ -158,7 +156,7 @@ namespace MiraTix.DeviceCommunication
                             li.IsMobile = false;
                         }
                         else
-                            detectedFilesToDownload.Add(_UserProfile.CurrentUserSettings.MobileInspectionPath + "\\" + li.MobileFileName);
+                            detectedFilesToDownload.Add(Path.Combine(_UserProfile.CurrentUserSettings.MobileInspectionPath, li.MobileFileName));
                     }
                 }
                 detectedFilesToDownload.TrimExcess();
@@ -260,10 +258,8 @@ namespace MiraTix.DeviceCommunication
                             li.MobileFileTask = MiraTix.Manager.LibraryItem.enumMobileFileTask.UpLoaded;
                             // delete the local copy   
                             if (
-                                File.Exists(_UserProfile.CurrentUserSettings.MobileInspectionPath + "\\" +
-                                            li.MobileFileName))
-                                File.Delete(_UserProfile.CurrentUserSettings.MobileInspectionPath + "\\" +
-                                            li.MobileFileName);
+                                File.Exists(Path.Combine(_UserProfile.CurrentUserSettings.MobileInspectionPath, li.MobileFileName)))
+                                File.Delete(Path.Combine(_UserProfile.CurrentUserSettings.MobileInspectionPath, li.MobileFileName));
                         }
                         else
                         {

@@ -539,8 +539,19 @@ namespace MiraTix.DeviceCommunication
                     DebugLogger.Logger.Append(ex);
                 }
 
-                // When finally installed, begin
-                if (!MimeZo.Installers.IntegratedServiceInstaller.IsServiceInstalled("ZALDERENSync"))
+                // When finally installed, begin. A service manager that cannot be asked counts as
+                // not installed, so this pool thread does not end the process.
+                bool installed;
+                try
+                {
+                    installed = MimeZo.Installers.IntegratedServiceInstaller.IsServiceInstalled("ZALDERENSync");
+                }
+                catch (Exception ex)
+                {
+                    DebugLogger.Logger.Append(ex);
+                    installed = false;
+                }
+                if (!installed)
                     OnServiceConnectionStatusChanged(MobileConnectionState.NOT_INSTALLED.ToString(), "ZALDERENSync service not installed.\nPlease try starting MiraTix Manager using 'Run as Administrator'");
                 else
                     StartService(true);
@@ -846,10 +857,10 @@ namespace MiraTix.DeviceCommunication
                     break;
                 case Status.ReadyToZALDEREN:
                     // On ReadyToZALDEREN the files are fetched and the service is set back to
-                    // Idle, all inside the callback; this is why reentrant callbacks are needed.
-                    completeDownloadFromPhone();
+                    // Idle. The calls to the service are made off the callback's thread, which a
+                    // call back into the service would block until its timeout.
                     _tmrIdleDetection.Enabled = false;
-                    OnCommandStatusChanged(status);
+                    ThreadPool.QueueUserWorkItem(_ => { completeDownloadFromPhone(); OnCommandStatusChanged(status); });
                     break;
                 case Status.CompleteSendToZALDEREN: // received from the phone indicating it has successfully sent files
                     // Actually find that the service can now call ZALDERENManager with its own ReadyToZALDEREN
@@ -860,14 +871,12 @@ namespace MiraTix.DeviceCommunication
                     // get filelist completed
                     _tmrIdleDetection.Enabled = false;
                     // Fetches and parses the list before listeners are notified, so their handlers
-                    // see the new PhoneFileList.
-                    getPhoneListCompleted();
-                    OnCommandStatusChanged(status);
+                    // see the new PhoneFileList; off the callback's thread, as above.
+                    ThreadPool.QueueUserWorkItem(_ => { getPhoneListCompleted(); OnCommandStatusChanged(status); });
                     break;
                 case Status.CompleteSendToPhone:
                     _tmrIdleDetection.Enabled = false;
-                    uploadToPhoneCompleted();
-                    OnCommandStatusChanged(status);
+                    ThreadPool.QueueUserWorkItem(_ => { uploadToPhoneCompleted(); OnCommandStatusChanged(status); });
                     break;
                 case Status.DeleteInspectionsComplete:
                     _tmrIdleDetection.Enabled = false;

@@ -239,7 +239,7 @@ namespace ZALDERENSync {
                 stream = new FileStream(fname, FileMode.Open, FileAccess.Read);
                 int msize = (int)stream.Length;
                 uf.file = new byte[msize];
-                uf.filename = fname.Substring(fname.LastIndexOf('\\') + 1);
+                uf.filename = Path.GetFileName(fname);
                 stream.Read(uf.file, 0, msize);
             }
             catch (Exception e) {
@@ -259,7 +259,8 @@ namespace ZALDERENSync {
         public void writeFileToPC(userfile uf) {
             if ((uf.file == null) || (uf.filename == null)) { return; }
 
-            string dir = workingdir.EndsWith("\\") ? workingdir : workingdir + "\\";
+            string separator = Path.DirectorySeparatorChar.ToString();
+            string dir = workingdir.EndsWith(separator) ? workingdir : workingdir + separator;
             string path = dir + uf.filename;
 
             DebugLogger.Logger.Append(TITLE, string.Format("Writing file to: {0} ", path), LogLevel.Minimal);
@@ -269,7 +270,7 @@ namespace ZALDERENSync {
             try {
                 string fullDir = Path.GetFullPath(dir);
                 string fullPath = Path.GetFullPath(path);
-                if (!fullDir.EndsWith("\\")) { fullDir += "\\"; }
+                if (!fullDir.EndsWith(separator)) { fullDir += separator; }
                 if (!fullPath.StartsWith(fullDir, StringComparison.OrdinalIgnoreCase) || fullPath.Length == fullDir.Length) {
                     DebugLogger.Logger.Append(TITLE, string.Format("Rejected file name outside working directory: {0} ", uf.filename), LogLevel.Standard);
                     return;

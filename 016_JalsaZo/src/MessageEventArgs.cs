@@ -25,7 +25,9 @@ namespace JalsaZo
 		{
 			Disconnection = 0,
 			CurrentAction,
-			Error
+			Error,
+			// The name the device synchronisation reports its progress under.
+			Information = CurrentAction
 		}
 		#endregion
 

@@ -120,7 +120,7 @@ namespace MiraTix.Tests.Updater
                 site.Publish(false);
                 string built = Path.Combine(Launcher.LauncherTests.Root, "013_DaldaNor", "bin", "Debug", "net48");
                 foreach (string file in Directory.GetFiles(built))
-                    if (Path.GetFileName(file) != "LocalSettings.xml") File.Copy(file, Path.Combine(site.App.Path, Path.GetFileName(file)));
+                    if (!File.Exists(Path.Combine(site.App.Path, Path.GetFileName(file)))) File.Copy(file, Path.Combine(site.App.Path, Path.GetFileName(file)));
                 string copier = Path.Combine(Launcher.LauncherTests.Root, "stubs", "ZALDERENSilentFileCopier", "bin", "Debug", "net48", "ZALDERENSilentFileCopier.exe");
                 File.WriteAllText(bin.File("ZALDERENSilentFileCopier"), $"#!/bin/sh\nexec mono '{copier}' \"$@\"\n");
                 System.Diagnostics.Process.Start("/bin/chmod", $"+x '{bin.File("ZALDERENSilentFileCopier")}'").WaitForExit();
