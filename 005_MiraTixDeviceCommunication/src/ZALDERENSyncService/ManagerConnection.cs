@@ -34,6 +34,8 @@ namespace MiraTix.DeviceCommunication.ZALDERENSyncService
         CompleteSendToZALDEREN = 7,
         /// <summary>The files have been received from the device.</summary>
         UploadComplete = CompleteSendToZALDEREN,
+        /// <summary>The files have been received from the device over TCP.</summary>
+        FilesUploaded = CompleteSendToZALDEREN,
         DeleteInspections = 8,
         DeleteInspectionsComplete = 9,
         /// <summary>The files have been removed on the device.</summary>
