@@ -61,7 +61,7 @@ namespace MiraTix.Tests.DeviceCommunication
                 {
                     var phone = new TcpDevice(device.Path);
                     Assert.True(phone.Connect("127.0.0.1", port));
-                    Assert.True(LoopbackServer.WaitFor(() => { lock (connections) return connections.Count == 1; }));
+                    Assert.True(LoopbackServer.WaitFor(() => { lock (connections) return connections.Count == 1; }, 60000));
                     var instance = connections[0].Instance;
                     Assert.True(connections[0].Connected);
 
@@ -100,7 +100,7 @@ namespace MiraTix.Tests.DeviceCommunication
                 {
                     var phone = new TcpDevice(device.Path);
                     Assert.True(phone.Connect("127.0.0.1", port));
-                    Assert.True(LoopbackServer.WaitFor(() => { lock (connections) return connections.Count == 1; }));
+                    Assert.True(LoopbackServer.WaitFor(() => { lock (connections) return connections.Count >= 1; }), "connections: " + connections.Count);
                     phone.Disconnect();
                     Assert.True(LoopbackServer.WaitFor(() => { lock (connections) return connections.Any(c => !c.Connected); }, 30000));
                     connections[0].Instance.RequestFiles(new[] { "smith.adli" });

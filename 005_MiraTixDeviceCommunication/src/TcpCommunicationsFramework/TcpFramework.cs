@@ -32,6 +32,8 @@ namespace MiraTix.DeviceCommunication.TcpCommunicationsFramework
     {
         public const int HeartbeatTimeout = 9000;
         public const int ConnectTimeout = 3000;
+        /// <summary>How long one wait for a device lasts before the framework waits anew.</summary>
+        public const int AcceptTimeout = 30000;
 
         private readonly List<TcpConnectionInstance> _connections = new List<TcpConnectionInstance>();
         private volatile bool _listening;
@@ -68,7 +70,7 @@ namespace MiraTix.DeviceCommunication.TcpCommunicationsFramework
         {
             _listening = false;
             _pending?.Disconnect();
-            _acceptThread?.Join(ConnectTimeout * 3);
+            _acceptThread?.Join(ConnectTimeout);
             _acceptThread = null;
         }
 
@@ -78,7 +80,7 @@ namespace MiraTix.DeviceCommunication.TcpCommunicationsFramework
             {
                 TCPConnector connector = new TCPConnector(new List<ACommand>(), HeartbeatTimeout, new SyncLogger(), "DeviceConnection");
                 _pending = connector;
-                if (connector.ReceiveConnection(_port, new SyncServerAuthenticator(), new SyncServerSecurity(), 1, ConnectTimeout) && _listening)
+                if (connector.ReceiveConnection(_port, new SyncServerAuthenticator(), new SyncServerSecurity(), 1, AcceptTimeout) && _listening)
                 {
                     TcpConnectionInstance instance = new TcpConnectionInstance(connector, Disconnected);
                     lock (_connections) _connections.Add(instance);
