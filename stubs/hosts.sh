@@ -3,7 +3,9 @@
 # - installs the forms program stand-in (registry value, ini, data folder, LD.txt) into $MIRATIX_HOSTS/ZALDERENForms;
 # - puts the programs the launcher starts by their quoted names on PATH;
 # - puts the updater's file copier and the launcher on PATH by the names the updater uses;
-# - marks the desktop app as installed beside the launcher.
+# - marks the desktop app as installed beside the launcher;
+# - puts the netsh stand-in on PATH (its state in $MIRATIX_HOSTS/netsh-state.txt);
+# - sets up the ActiveSync stand-in and a Windows Mobile device that is the folder $RAPI_DEVICE_FOLDER.
 export MONO_IOMAP=all
 export MIRATIX_HOSTS="${MIRATIX_HOSTS:-${TMPDIR:-/tmp}/miratix-hosts}"
 _stubs="$(cd "$(dirname "${BASH_SOURCE:-$0}")" && pwd)"
@@ -24,5 +26,9 @@ printf '#!/bin/sh\nexec mono "%s/../009_ValdaTra/bin/Debug/net48/ValdaTra.exe" "
 chmod +x "$MIRATIX_HOSTS/bin/ZALDERENSilentFileCopier" "$MIRATIX_HOSTS/bin/ValdaTra"
 _launcher="$_stubs/../009_ValdaTra/bin/Debug/net48"
 [ -e "$_launcher/ElbeNor.exe" ] || cp "$_stubs/started-program.sh" "$_launcher/ElbeNor.exe"
-export PATH="$MIRATIX_HOSTS/bin:$PATH"
+export PATH="$MIRATIX_HOSTS/bin:$_stubs/netsh:$PATH"
+export RAPI_DEVICE_FOLDER="$MIRATIX_HOSTS/device"
+mkdir -p "$RAPI_DEVICE_FOLDER"
+[ -f "$RAPI_DEVICE_FOLDER/StoreSize" ] || echo 67108864 > "$RAPI_DEVICE_FOLDER/StoreSize"
+mono "$_stubs/ActiveSync/bin/Debug/net48/CEAPPMGR.exe" /setup "$MIRATIX_HOSTS/ActiveSync"
 unset _stubs _name _launcher

@@ -297,9 +297,9 @@ namespace MimeZo.Installers
 
                         foreach (string folder in foldersToProcess)
                         {
-                            // Example: folder "Storage Card" gives Storage Card\Program
+                            // Example: folder "Storage Card" gives \Storage Card\Program
                             // Files\MiraTix\MobileInspections\License.txt.
-                            if (m_RAPI.DeviceFileExists(folder + MOBILE_PATH + MOBILE_INSPECTIONS_FOLDER + LICENSE_FILE_NAME))
+                            if (m_RAPI.DeviceFileExists(ROOT_PATH + folder + MOBILE_PATH + MOBILE_INSPECTIONS_FOLDER + LICENSE_FILE_NAME))
                             {
                                 retVal = true;
                                 break;
@@ -333,7 +333,7 @@ namespace MimeZo.Installers
                 }
                 else if (retVal < 12)
                 {
-                    pWarnings += "You have less than 5MB of free space left on your Mobile Device.\n\nWhen installing you will need to ensure you install all the components to your storage card, as there is not enough space to install them on your device.";
+                    pWarnings += "You have less than 12MB of free space left on your Mobile Device.\n\nWhen installing you will need to ensure you install all the components to your storage card, as there is not enough space to install them on your device.";
                 }
             }
             catch (Exception)
@@ -430,7 +430,7 @@ namespace MimeZo.Installers
 
                 try
                 {
-                    m_RAPI.CopyFileToDevice(defaultdatadbFile.FullName, MOBILE_PATH + MOBILE_INSPECTIONS_FOLDER + ROOT_PATH + "default.txt", true);
+                    m_RAPI.CopyFileToDevice(defaultdatadbFile.FullName, MOBILE_PATH + MOBILE_INSPECTIONS_FOLDER + "default.txt", true);
                 }
                 catch
                 {
