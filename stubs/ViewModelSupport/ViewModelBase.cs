@@ -39,7 +39,7 @@ namespace ViewModelSupport
         {
         }
 
-        public DelegateCommand(Action<object> execute, Predicate<object> canExecute)
+        public DelegateCommand(Action<object> execute, Predicate<object> canExecute = null)
         {
             _execute = execute;
             _canExecute = canExecute;
@@ -82,17 +82,17 @@ namespace ViewModelSupport
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        protected T Get<T>(Expression<Func<T>> property)
+        protected T Get<T>(Expression<Func<T>> property, T @default = default(T))
         {
-            return Get(NameOf(property), default(T));
+            return Get(NameOf(property), @default);
         }
 
-        protected T Get<T>(string name, T defaultValue = default(T))
+        protected T Get<T>(string name, T @default = default(T))
         {
             lock (_values)
             {
                 object value;
-                return _values.TryGetValue(name, out value) ? (T)value : defaultValue;
+                return _values.TryGetValue(name, out value) ? (T)value : @default;
             }
         }
 

@@ -21,7 +21,11 @@ namespace MiraTix.DeviceCommunication.ZALDERENSyncService
     public enum Status
     {
         Idle = 0,
+        /// <summary>A device is connected and nothing is under way.</summary>
+        Connected = Idle,
         SendPhoneList = 1,
+        /// <summary>The device's list of inspections is being read.</summary>
+        Syncing = SendPhoneList,
         SendPhoneListCompleted = 2,
         /// <summary>The device's list of inspections has arrived.</summary>
         Completed = SendPhoneListCompleted,
@@ -29,6 +33,7 @@ namespace MiraTix.DeviceCommunication.ZALDERENSyncService
         CompleteSendToPhone = 4,
         /// <summary>The files have been sent to the device.</summary>
         SyncSuccessful = CompleteSendToPhone,
+        TransferDone = CompleteSendToPhone,
         SendToZALDEREN = 5,
         ReadyToZALDEREN = 6,
         CompleteSendToZALDEREN = 7,
@@ -37,13 +42,17 @@ namespace MiraTix.DeviceCommunication.ZALDERENSyncService
         /// <summary>The files have been received from the device over TCP.</summary>
         FilesUploaded = CompleteSendToZALDEREN,
         DeleteInspections = 8,
+        CRUD = DeleteInspections,
         DeleteInspectionsComplete = 9,
+        CRUDDone = DeleteInspectionsComplete,
         /// <summary>The files have been removed on the device.</summary>
         RemoteFileRemoved = DeleteInspectionsComplete,
         Connecting = 10,
         Aborted = 11,
+        TransferFailed = Aborted,
         /// <summary>No device is connected (the desktop's own status, never sent).</summary>
         NoClient = 12,
+        Disconnected = NoClient,
     }
 
     public enum ConnectionStatus

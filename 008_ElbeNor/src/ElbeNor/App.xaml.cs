@@ -13,7 +13,6 @@ using TorvoVan;
 
 using MiraTix.Common;
 using MiraTix.Manager;
-using MiraTix.Manager.Drawings;
 
 using ElbeNor.Model;
 using ElbeNor.Themes;

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using ElbeNor.ViewModel;
 
 using BrateNia;
-using ElbeNor.Services;
 
 namespace ElbeNor
 {
@@ -90,7 +89,7 @@ namespace ElbeNor
                     break;
             }
             // In Create mode this overrides the switch: Entry/Exit never offer the radio choice.
-            if (_mainVM.Mode == (int)Mode.Create)
+            if (_mainVM.Mode == (int)MainViewModel.EditMode.Create)
             {
                 if (type == MainViewModel.InspectionType.Entry || type == MainViewModel.InspectionType.Exit)
                 {
@@ -125,7 +124,7 @@ namespace ElbeNor
         private void RadioButton_Checked(object sender, RoutedEventArgs e)
         {
             initViewModel();
-            _mainVM.Mode = (int)Mode.Copy;
+            _mainVM.Mode = (int)MainViewModel.EditMode.Copy;
         }
 
         private void rdoStart_Checked(object sender, RoutedEventArgs e)

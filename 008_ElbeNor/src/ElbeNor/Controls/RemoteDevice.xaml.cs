@@ -87,7 +87,7 @@ namespace ElbeNor.Controls
                 if (!(datas is string[]))
                     return;
                 var viewModel = DataContext as MainViewModel;
-                viewModel?.DownloadFiles((string[]) datas, MobilePropertyType.Scan);
+                viewModel?.DownloadFiles((string[]) datas, MobilePropertyType.Default);
             }
             finally
             {

@@ -1,5 +1,5 @@
-using MiraTix.DeviceCommunication.MiraTixSyncServiceReference;
 using ElbeNor.Model;
+using ElbeNor.Utils.Extensions;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -125,7 +125,7 @@ namespace ElbeNor.Utils
                     // become "Unit 4.adli" under MobileInspectionPath.
                     string nextName = Tools.GetFileNameWithoutExtension(rf.Name, ".adli") + ".adli";
                     rf.FilePath = Path.Combine(mainPath, nextName.SafeFileName());
-                    ElneVo.DebugLogger.Logger.Append("Request File: " + rf.Name);
+                    ElneVo.DebugLogger.Logger.Append("Request File: " + rf.Name, ElneVo.LogLevel.Debug);
                 }
             }
 

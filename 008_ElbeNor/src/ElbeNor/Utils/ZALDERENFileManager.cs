@@ -200,7 +200,7 @@ namespace ElbeNor.Utils
             return CurrentUser == null ? null : new LibraryItem(new FileInfo(filePath), CurrentUser, inspectTemplate, photosFolder);
         }
 
-        public Property ToProperty(object libraryItem, MobilePropertyType reportType = MobilePropertyType.Residential)
+        public Property ToProperty(object libraryItem, MobilePropertyType reportType = MobilePropertyType.Default)
         {
             InitCurrentUser();
             LibraryItem tempLibItem = libraryItem as LibraryItem;
@@ -353,7 +353,7 @@ namespace ElbeNor.Utils
 
                 bool success = MobileFileToZALDERENForm(insectionToSave, hasFormBeenCopied, photosFolder);
 
-                file.Task = success ? RemoteFile.Tasks.Success : RemoteFile.Tasks.Failed;
+                file.Task = success ? RemoteFile.Tasks.Completed : RemoteFile.Tasks.Failed;
             }
             catch (Exception exc)
             {

@@ -8,7 +8,6 @@ using ElbeNor.Model;
 using ElbeNor.Controls;
 using ElbeNor.Utils;
 using ElbeNor.ViewModel;
-using Ookii.Dialogs.Wpf;
 
 namespace ElbeNor.View
 {
@@ -80,7 +79,7 @@ namespace ElbeNor.View
 
         void EditWord_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            var view = lstWords.Items;
+            IEditableCollectionView view = lstWords.Items;
 
             var selectedWord = lstWords.Items.CurrentItem as EditWord;
 
@@ -103,7 +102,7 @@ namespace ElbeNor.View
 
         void CommitEdit_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            var view = lstWords.Items;
+            IEditableCollectionView view = lstWords.Items;
 
             var selectedWord = lstWords.Items.CurrentItem as EditWord;
 
@@ -140,7 +139,7 @@ namespace ElbeNor.View
 
         void CancelEdit_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            var view = lstWords.Items;
+            IEditableCollectionView view = lstWords.Items;
 
             var selectedWord = lstWords.Items.CurrentItem as EditWord;
 
@@ -158,7 +157,7 @@ namespace ElbeNor.View
         void Delete_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // Deleting removes every selected word, but never while an edit is open.
-            if (lstWords.Items.IsEditingItem)
+            if (((IEditableCollectionView)lstWords.Items).IsEditingItem)
                 return;
 
             if (DataContext != null)

@@ -18,7 +18,6 @@ using MiraTix.Manager;
 using MiraTix.Manager.Updating;
 using MiraTix.CALTETIA.Common;
 using ElbeNor.Controls;
-using ElbeNor.Controls.Explorer.Data;
 using ElbeNor.Model;
 using ElbeNor.Properties;
 using ElbeNor.Utils;
@@ -30,6 +29,7 @@ using MiteNor.ZALDERENForms.CustomControls.Explorer.DragDrop;
 using MiteNor.ZALDERENForms.CustomControls.Explorer.ViewModel;
 using SolreRio;
 using InternalToolKit.Components.Collections;
+using InternalToolKit.Components.Collections.ExtensionMethods;
 using Microsoft.Windows.Controls;
 using ViewModelSupport;
 using Clipboard = System.Windows.Clipboard;
@@ -706,8 +706,8 @@ namespace ElbeNor.ViewModel
 				DebugLogger.Logger.Append(excep);
 			}
 
-			// ENTRADAEXIT reports are copied unchanged.
-			if (reportType == FormDefinition.ReportType.ENTRADAEXIT)
+			// Routine reports are copied unchanged.
+			if (reportType == FormDefinition.ReportType.Routine)
 			{
 				return;
 			}
@@ -727,11 +727,11 @@ namespace ElbeNor.ViewModel
 					// marker is swapped for ENTRY to find the entry template. The Exit case swaps
 					// the other way.
 					sPropertyTemplate = _userProfile.LocalSettings.GetDefaultPropertyTemplate(
-						reportType == FormDefinition.ReportType.INGOING ? PreviewForm.FormType : PreviewForm.FormType.Replace(ZALDERENFileManager.EXIT, ZALDERENFileManager.ENTRY));
+						reportType == FormDefinition.ReportType.Entry ? PreviewForm.FormType : PreviewForm.FormType.Replace(ZALDERENFileManager.EXIT, ZALDERENFileManager.ENTRY));
 					break;
 				case (int)InspectionType.Exit:
 					sPropertyTemplate = _userProfile.LocalSettings.GetDefaultPropertyTemplate(
-						reportType == FormDefinition.ReportType.OUTGOING ? PreviewForm.FormType : PreviewForm.FormType.Replace(ZALDERENFileManager.ENTRY, ZALDERENFileManager.EXIT));
+						reportType == FormDefinition.ReportType.Exit ? PreviewForm.FormType : PreviewForm.FormType.Replace(ZALDERENFileManager.ENTRY, ZALDERENFileManager.EXIT));
 					break;
 
 			}
@@ -1083,7 +1083,7 @@ namespace ElbeNor.ViewModel
 			List<RemoteFile> list = new List<RemoteFile>();
 			// Only files that are not yet queued, or that failed, are taken, so a file already
 			// being retrieved is not queued twice.
-			var filteredFiles = files.Where(file => file.Task == RemoteFile.Tasks.NOTSET || file.Task == RemoteFile.Tasks.Failed);
+			var filteredFiles = files.Where(file => file.Task == RemoteFile.Tasks.Nothing || file.Task == RemoteFile.Tasks.Failed);
 
 			foreach (RemoteFile file in filteredFiles)
 			{
@@ -1828,10 +1828,10 @@ namespace ElbeNor.ViewModel
 
 			switch (_userProfile.LocalSettings.GetReportType(libraryItem.FormType, true))
 			{
-				case FormDefinition.ReportType.OUTGOING:
+				case FormDefinition.ReportType.Exit:
 					NewInspectionType = (int)InspectionType.Exit;
 					break;
-				case FormDefinition.ReportType.INGOING:
+				case FormDefinition.ReportType.Entry:
 					NewInspectionType = (int)InspectionType.Entry;
 					break;
 				default:

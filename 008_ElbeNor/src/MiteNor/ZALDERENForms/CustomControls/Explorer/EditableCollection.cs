@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Windows;
 using MiteNor.Input;
+using ViewModelSupport;
 using System.Windows.Input;
 using System.Windows.Controls;
 using MiteNor.Utilities;

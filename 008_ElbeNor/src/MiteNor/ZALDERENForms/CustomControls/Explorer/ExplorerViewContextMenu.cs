@@ -1,6 +1,7 @@
 using MiteNor.ZALDERENForms.CustomControls.Explorer.IO;
 using MiteNor.ZALDERENForms.CustomControls.Explorer.ViewModel;
 using MiteNor.Input;
+using ViewModelSupport;
 using MiteNor.Utilities;
 using System;
 using System.Linq;

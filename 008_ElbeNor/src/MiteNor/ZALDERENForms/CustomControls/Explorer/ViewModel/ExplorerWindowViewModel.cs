@@ -1,6 +1,6 @@
 using MiraTix.Manager;
 using ElbeNor.Controls.Explorer.Comparer;
-using ElbeNor.Controls.Explorer.Data;
+using ElbeNor.Controls;
 using ElbeNor.Utils;
 using MiteNor.ZALDERENForms.CustomControls.Explorer.Converters;
 using MiteNor.ZALDERENForms.CustomControls.Explorer.Utils;
@@ -16,6 +16,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
+using ViewModelSupport;
 
 namespace MiteNor.ZALDERENForms.CustomControls.Explorer.ViewModel
 {

@@ -1,0 +1,8 @@
+namespace ElbeNor.Utils
+{
+    /// <summary>A piece of work the background queue runs.</summary>
+    public interface ITask
+    {
+        void RunTask();
+    }
+}
