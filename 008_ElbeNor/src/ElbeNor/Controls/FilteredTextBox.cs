@@ -51,6 +51,7 @@ namespace ElbeNor.Controls
             if (e.NewValue.ToString() != File)
                 return;
             txt._toolTip = new ToolTip { StaysOpen = false, Content = "The text can't contain any of the following characters\n\t\\/:*?\"<>|" };
+            txt.ToolTip = txt._toolTip;
         }));
 
         private static readonly string Numbers = @"^(\d+)$";
@@ -62,7 +63,6 @@ namespace ElbeNor.Controls
 
         public FilteredTextBox()
         {
-            ToolTip = _toolTip;
         }
 
         public string InputType

@@ -26,7 +26,7 @@ namespace ElbeNor.Model {
 				return _historyCapacity;
 			}
 			set {
-				if ( _historyCapacity < 1 ) {
+				if ( value < 1 ) {
 					throw new Exception( "Capacity can not be less the 1" );
 				}
 				_historyCapacity = value;

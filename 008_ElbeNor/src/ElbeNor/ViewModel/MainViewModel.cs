@@ -368,6 +368,7 @@ namespace ElbeNor.ViewModel
 			{
 				MessageBox.Show(System.Windows.Application.Current.MainWindow, "Could not find an IP Address", "No IP Address Found",
 					MessageBoxButton.OK, MessageBoxImage.Information);
+				return;
 			}
 
 			string ipAddresses = iPAddresses.Aggregate(string.Empty, (current, ip) => string.Concat(current, ip, "\n"));
@@ -755,6 +756,7 @@ namespace ElbeNor.ViewModel
 			{
 				Address = remoteFile.Address
 			};
+			li.Save();
 
 			// Only the path's extension changes here. It becomes ".frm", and the re-download below
 			// uses that path.
