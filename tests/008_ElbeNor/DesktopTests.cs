@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BrateNia;
+using ElbeNor.Model;
+using ElbeNor.Utils;
+using MiraTix.CALTETIA.Common;
+using MiraTix.Manager;
+using MiraTix.Tests.Manager;
+using MiteNor.ZALDERENForms.CustomControls.Explorer;
+using MiteNor.ZALDERENForms.CustomControls.Explorer.IO;
+using SolreRio;
+using Xunit;
+using ZenriTo;
+
+namespace MiraTix.Tests.Desktop
+{
+    // The desktop app's classes that touch no WPF type, as its jobs run them.
+    public class DesktopTests
+    {
+        private static UserProfile Profile()
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-AU");
+            var profile = ManagerSetup.Profile;
+            if (profile.CurrentRego == null)
+            {
+                // Unregistered, as the launcher leaves it when no licence is valid.
+                profile.MiraTixRegos = new List<LicenseDetails> { new LicenseDetails() };
+                profile.ChangeCurrentRego(0);
+            }
+            Directory.CreateDirectory(((User)profile).UserSettingsPath);
+            return profile;
+        }
+
+        [Fact]
+        public void RetrievedInspectionIsSavedAsAFormAndListedInHistory()
+        {
+            var profile = Profile();
+            using (var dir = new TempFolder())
+            {
+                string form = dir.File("12 Smith Rd.frm");
+                ZALDERENFormFile.MakeZALDERENFormFile(form, "AU-VIC-RE-PM-001 @1.0.0");
+                var report = ImportInspectionTests.Report("12 Smith Rd, Richmond VIC 3121", "Ann Lee");
+                report.LocalFormPath = form;
+
+                var files = ZALDERENFileManager.SetFileMangerSingletonInstance();
+                Assert.True(files.MobileFileToZALDERENForm(report, true, dir.Path));
+
+                var saved = new LibraryItem(new FileInfo(form), profile);
+                Assert.Equal("Ann Lee", saved.TenantName);
+                // Behind the licence check: no valid registration leaves a trial form.
+                Assert.Equal(LibraryItem.enumZALDERENSource.LocalTrialLicense, saved.ZALDERENSource);
+                Assert.Equal("12 Smith Rd, Richmond VIC 3121", HistoryManager.Instance.History.First(h => h.FilePath == form).Address);
+
+                // Sending it back: the item is valid and becomes the handheld's .adli file.
+                Assert.True(files.ValidateProperty(saved));
+                Assert.True(files.MakeMobileFile(saved.ToProperty(report, false), "Smith"));
+                Assert.Single(Directory.GetFiles(profile.CurrentUserSettings.MobileInspectionPath, "Smith*.adli"));
+
+                saved.Address = ", ,";
+                Assert.False(files.ValidateProperty(saved));
+            }
+        }
+
+        [Fact]
+        public void HistoryKeepsTheNewestWithinItsCapacityAndReloads()
+        {
+            Profile();
+            var history = new HistoryManager();
+            history.ClearHistory();
+            Assert.Throws<Exception>(() => history.HistoryCapacity = 0);
+            history.HistoryCapacity = 2;
+            for (int i = 1; i <= 3; i++)
+                history.AddToHistory(new HistoryItem("/forms/" + i + ".frm", i + " Main St", "Entry") { Date = new DateTime(2026, 1, i) });
+            history.AddToHistory(new HistoryItem("/forms/3.frm", "again", "Entry"));
+            Assert.Equal(new[] { "/forms/3.frm", "/forms/2.frm" }, history.History.Select(h => h.FilePath));
+
+            history.SaveHistory();
+            var reloaded = new HistoryManager();
+            reloaded.LoadHistory();
+            Assert.Equal(new[] { "3 Main St", "2 Main St" }, reloaded.History.Select(h => h.Address));
+        }
+
+        [Fact]
+        public void ExplorerMakesFoldersCopiesMovesAndKeepsFavourites()
+        {
+            using (var dir = new TempFolder())
+            {
+                string first = FileSystemWrapper.CreateNewFolder(dir.Path);
+                string second = FileSystemWrapper.CreateNewFolder(dir.Path);
+                Assert.Equal("New folder (2)", FileSystemWrapper.GetName(second));
+
+                string form = dir.File("a.frm", "body");
+                FileSystemWrapper.MoveCopyFiles(first, new[] { form }, false, false);
+                FileSystemWrapper.MoveCopyFiles(second, new[] { first }, true, false);
+                Assert.True(File.Exists(form));
+                Assert.False(Directory.Exists(first));
+                Assert.Equal("body", File.ReadAllText(Path.Combine(second, FileSystemWrapper.GetName(first), "a.frm")));
+
+                PinnedItem.SaveFavouriteItems(new List<PinnedItem> { new PinnedItem(second), new PinnedItem(dir.Path, false) }, dir.Path);
+                var pinned = PinnedItem.LoadFavouriteItems(dir.Path);
+                Assert.Equal(new[] { second, dir.Path }, pinned.Select(p => p.Path));
+                Assert.False(pinned[1].CanBeUnpinned);
+            }
+        }
+    }
+}
