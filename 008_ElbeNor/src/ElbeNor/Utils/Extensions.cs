@@ -30,5 +30,19 @@ namespace ElbeNor.Utils.Extensions
         {
             return items == null || !items.Cast<object>().Any();
         }
+
+        /// <summary>
+        /// The window's view model Result, once set, becomes its DialogResult, which closes it
+        /// with that answer.
+        /// </summary>
+        public static void CloseOnResult(this System.Windows.Window window)
+        {
+            var viewModel = window.DataContext as System.ComponentModel.INotifyPropertyChanged;
+            if (viewModel == null) return;
+            viewModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "Result") window.DialogResult = (bool?)s.GetType().GetProperty("Result").GetValue(s);
+            };
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using ElbeNor.Utils.Extensions;
 
 namespace ElbeNor.View
 {
@@ -13,6 +14,7 @@ namespace ElbeNor.View
         public About()
         {
             this.InitializeComponent();
+            this.CloseOnResult();
         }
         #endregion
 

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Input;
 
+using ElbeNor.Utils.Extensions;
 using ElbeNor.ViewModel;
 
 namespace ElbeNor.View
@@ -29,11 +30,13 @@ namespace ElbeNor.View
         public ReportTypePrompt()
         {
             this.InitializeComponent();
+            this.CloseOnResult();
         }
 
         public ReportTypePrompt(MiraTix.Manager.LibraryItem zalderenForm, int numOfInspectionsToPrompt)
         {
             this.InitializeComponent();
+            this.CloseOnResult();
 
             // The DataContext comes from the XAML, so it only exists after InitializeComponent.
             if (DataContext != null)

@@ -4,6 +4,7 @@ using System.Windows.Input;
 using ElbeNor.Controls;
 using ElbeNor.Model;
 using ElbeNor.Utils;
+using ElbeNor.Utils.Extensions;
 using ElbeNor.ViewModel;
 
 namespace ElbeNor.View
@@ -20,11 +21,13 @@ namespace ElbeNor.View
         public SavePropertyDialog()
         {
             this.InitializeComponent();
+            this.CloseOnResult();
         }
 
         public SavePropertyDialog(RemoteFile inspection)
         {
             this.InitializeComponent();
+            this.CloseOnResult();
             // The inspection is held here and handed to the view model on Loaded.
             _inspection = inspection;
         }
