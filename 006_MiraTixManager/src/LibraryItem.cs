@@ -486,7 +486,10 @@ namespace MiraTix.Manager
             {
                 for (int i = 0; i < (item.Values == null ? 0 : item.Values.Count); i++)
                 {
-                    bool isComment = template.PropertyFormatColumns != null && i < template.PropertyFormatColumns.Count && template.PropertyFormatColumns[i].isComment();
+                    // A template read back from XML has an empty input list, never null, so its
+                    // comment columns are known by their type.
+                    PropertyFormatColumn column = template.PropertyFormatColumns != null && i < template.PropertyFormatColumns.Count ? template.PropertyFormatColumns[i] : null;
+                    bool isComment = column != null && (column.ColumnType == PropertyFormatColumn.FormatColumnType.TextComment || column.isComment());
                     if (isComment && !string.IsNullOrWhiteSpace(item.Values[i].FieldValue)) result.Add(item.Values[i].FieldValue);
                 }
             }

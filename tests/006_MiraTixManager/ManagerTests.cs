@@ -126,6 +126,49 @@ namespace MiraTix.Tests.Manager
         }
     }
 
+    public class CommentCopyTests
+    {
+        [Fact]
+        public void StartCommentsAreCopiedToTheEndReport()
+        {
+            var profile = ManagerSetup.Profile;
+            string oldTemplates = profile.LocalSettings.CurrentLocalSettings.LocalTemplatesFolder;
+            var definition = new FormDefinition("Start End Report") { HasStartAndEndPropertyTemplates = true, StartPropertyTemplateName = "start.adli", EndPropertyTemplateName = "end.adli" };
+            using (var dir = new TempFolder())
+            {
+                try
+                {
+                    profile.LocalSettings.FormDefinitions.Add(definition);
+                    profile.LocalSettings.CurrentLocalSettings.LocalTemplatesFolder = dir.Path;
+                    foreach (string side in new[] { "start", "end" })
+                    {
+                        var template = ImportInspectionTests.Report("", "");
+                        template.PropertyFormatColumns.Add(new PropertyFormatColumn { Inputs = new List<string> { "Clean", "Dirty" } });
+                        template.PropertyFormatColumns.Add(new PropertyFormatColumn { ColumnType = PropertyFormatColumn.FormatColumnType.TextComment });
+                        template.Rooms[0].Items[0].Values[1].FieldValue = "Kitchen Walls " + side + " Comment";
+                        utils.SaveXml(dir.File(side + ".adli"), template);
+                    }
+                    string form = dir.File("a.frm");
+                    ZALDERENFormFile.MakeZALDERENFormFile(form, "AU-VIC-RE-PM-001 @1.0.0");
+                    var item = new LibraryItem(new FileInfo(form), profile) { FormType = "Start End Report" };
+                    Assert.False(item.HasStartComments());
+                    item.SetValue("Kitchen Walls start Comment", "Scuff near door", true);
+                    Assert.True(item.HasStartComments());
+                    Assert.False(item.HasEndComments());
+
+                    item.SaveStartCommentsToEnd();
+                    Assert.True(item.HasEndComments());
+                    Assert.Equal("Scuff near door", ZALDERENFile.LoadFile(form).FormFields["Kitchen Walls end Comment"]);
+                }
+                finally
+                {
+                    profile.LocalSettings.FormDefinitions.Remove(definition);
+                    profile.LocalSettings.CurrentLocalSettings.LocalTemplatesFolder = oldTemplates;
+                }
+            }
+        }
+    }
+
     public class SettingsTests
     {
         [Fact]
