@@ -44,15 +44,20 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer
             ExplorerViewContextMenu.SetNewFolderHandler(FolderTree, new DirInfoTreeViewNewFolderHandler());
             ExplorerViewContextMenu.SetRefreshFolderHandler(FolderTree, new DirInfoRefreshFolderHandler());
 
-            AddItem(FolderViewMenu, "Open", ExplorerViewContextMenu.OpenCommand);
-            AddItem(FolderViewMenu, "Cut", ExplorerViewContextMenu.CutToClipBoardCommand);
-            AddItem(FolderViewMenu, "Copy", ExplorerViewContextMenu.CopyToClipBoardCommand);
-            AddItem(FolderViewMenu, "Paste", ExplorerViewContextMenu.PasteFromClipBoardCommand);
-            AddItem(FolderViewMenu, "Delete", ExplorerViewContextMenu.DeleteCommand);
-            AddItem(FolderViewMenu, "New Folder", ExplorerViewContextMenu.NewFolderCommand);
-            AddItem(FolderViewMenu, "Refresh", ExplorerViewContextMenu.RefreshFolderCommand);
-            AddItem(FolderTreeMenu, "New Folder", ExplorerViewContextMenu.NewFolderCommand);
-            AddItem(FolderTreeMenu, "Refresh", ExplorerViewContextMenu.RefreshFolderCommand);
+            // ExplorerViewContextMenu enables and disables the items by these names.
+            AddItem(FolderViewMenu, "lvOpen", "Open", ExplorerViewContextMenu.OpenCommand);
+            AddItem(FolderViewMenu, "lvCut", "Cut", ExplorerViewContextMenu.CutToClipBoardCommand);
+            AddItem(FolderViewMenu, "lvCopy", "Copy", ExplorerViewContextMenu.CopyToClipBoardCommand);
+            AddItem(FolderViewMenu, "lvPaste", "Paste", ExplorerViewContextMenu.PasteFromClipBoardCommand);
+            AddItem(FolderViewMenu, "lvDelete", "Delete", ExplorerViewContextMenu.DeleteCommand);
+            AddItem(FolderViewMenu, "lvRename", "Rename", EditableCollection.Edit).CommandParameter = FolderView;
+            AddItem(FolderViewMenu, "lvNewFolder", "New Folder", ExplorerViewContextMenu.NewFolderCommand);
+            AddItem(FolderViewMenu, "lvRefreshFolder", "Refresh", ExplorerViewContextMenu.RefreshFolderCommand);
+            MenuItem pin = AddItem(FolderViewMenu, "lvPin", "Pin", null);
+            pin.SetBinding(MenuItem.CommandProperty, "PinItem");
+            pin.SetBinding(MenuItem.CommandParameterProperty, "SelectedItem");
+            AddItem(FolderTreeMenu, "lvNewFolder", "New Folder", ExplorerViewContextMenu.NewFolderCommand);
+            AddItem(FolderTreeMenu, "lvRefreshFolder", "Refresh", ExplorerViewContextMenu.RefreshFolderCommand);
             ExplorerViewContextMenu.SetAttachContextMenu(FolderView, FolderViewMenu);
             ExplorerViewContextMenu.SetAttachContextMenu(FolderTree, FolderTreeMenu);
 
@@ -65,9 +70,11 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer
             Content = grid;
         }
 
-        private static void AddItem(ContextMenu menu, string header, ICommand command)
+        private static MenuItem AddItem(ContextMenu menu, string name, string header, ICommand command)
         {
-            menu.Items.Add(new MenuItem { Header = header, Command = command });
+            var item = new MenuItem { Name = name, Header = header, Command = command };
+            menu.Items.Add(item);
+            return item;
         }
     }
 }
