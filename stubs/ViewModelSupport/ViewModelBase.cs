@@ -115,13 +115,31 @@ namespace ViewModelSupport
         protected void RaisePropertyChanged(string name)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-            foreach (MethodInfo method in GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                         .Where(m => m.GetCustomAttributes<DependsUponAttribute>(true).Any(a => a.DependencyName == name)))
+            foreach (MethodInfo method in Dependents(GetType())[name])
             {
                 if (method.Name.StartsWith("CanExecute_"))
                     Command(method.Name.Substring("CanExecute_".Length))?.RaiseCanExecuteChanged();
                 else if (method.GetParameters().Length == 0)
                     method.Invoke(this, null);
+            }
+        }
+
+        private static readonly Dictionary<Type, ILookup<string, MethodInfo>> _dependents = new Dictionary<Type, ILookup<string, MethodInfo>>();
+
+        /// <summary>The type's [DependsUpon] methods by the property they depend on, read once per type.</summary>
+        private static ILookup<string, MethodInfo> Dependents(Type type)
+        {
+            lock (_dependents)
+            {
+                ILookup<string, MethodInfo> dependents;
+                if (!_dependents.TryGetValue(type, out dependents))
+                {
+                    dependents = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                        .SelectMany(m => m.GetCustomAttributes<DependsUponAttribute>(true).Select(a => new { a.DependencyName, Method = m }))
+                        .Distinct().ToLookup(d => d.DependencyName, d => d.Method);
+                    _dependents[type] = dependents;
+                }
+                return dependents;
             }
         }
 
