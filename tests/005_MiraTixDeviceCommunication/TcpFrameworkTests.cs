@@ -33,7 +33,7 @@ namespace MiraTix.Tests.DeviceCommunication
 
     public class TcpFrameworkTests
     {
-        private static (TcpFramework, List<ConnectionEventArgs>) Listening(int port, RecordingListener listener)
+        internal static (TcpFramework, List<ConnectionEventArgs>) Listening(int port, RecordingListener listener)
         {
             var framework = new TcpFramework();
             var connections = new List<ConnectionEventArgs>();

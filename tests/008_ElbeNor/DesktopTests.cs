@@ -71,33 +71,34 @@ namespace MiraTix.Tests.Desktop
         public void RemovingFilesAsksTheDeviceAndMarksThemRemovedOnItsAnswer()
         {
             using (var device = new TempFolder())
-            using (var framework = new TcpFramework())
             {
                 device.File("smith.adli", "<Property />");
                 int port = LoopbackServer.FreePort();
                 var listener = new RecordingListener { Folder = device.Path };
-                TcpConnectionInstance instance = null;
-                framework.Connection += (s, e) => { if (e.Connected) { e.Instance.SetListener(listener); instance = e.Instance; } };
-                Assert.True(framework.RestartServer(port));
-                var phone = new HandheldDevice.TcpDevice(device.Path);
-                Assert.True(phone.Connect("127.0.0.1", port));
-                Assert.True(LoopbackServer.WaitFor(() => instance != null, 60000));
+                var (framework, connections) = TcpFrameworkTests.Listening(port, listener);
+                using (framework)
+                {
+                    var phone = new HandheldDevice.TcpDevice(device.Path);
+                    Assert.True(phone.Connect("127.0.0.1", port));
+                    Assert.True(LoopbackServer.WaitFor(() => { lock (connections) return connections.Count == 1; }, 60000));
+                    TcpConnectionInstance instance = connections[0].Instance;
 
-                var done = new List<ElbeNor.Model.Task>();
-                var tasks = new TaskManager(null, t => done.Add(t));
-                tasks.SetClient(instance);
-                var held = new RemoteFile { Name = "smith.adli", ExistsOnRemote = true };
-                var gone = new RemoteFile { Name = "jones.adli", ExistsOnRemote = false };
-                tasks.AddTask(new ElbeNor.Model.Task(RemoteFile.Tasks.DeleteRemoteFile, new[] { held, gone }));
+                    var done = new List<ElbeNor.Model.Task>();
+                    var tasks = new TaskManager(null, t => done.Add(t));
+                    tasks.SetClient(instance);
+                    var held = new RemoteFile { Name = "smith.adli", ExistsOnRemote = true };
+                    var gone = new RemoteFile { Name = "jones.adli", ExistsOnRemote = false };
+                    tasks.AddTask(new ElbeNor.Model.Task(RemoteFile.Tasks.DeleteRemoteFile, new[] { held, gone }));
 
-                Assert.True(listener.Saw(TCPMessage.FilesDeleted.ToString()));
-                Assert.False(File.Exists(device.File("smith.adli")));
-                Assert.Equal(RemoteFile.Tasks.Removing, held.Task);
-                // The device's answer, as the sync service reports it.
-                tasks.NotifyCurrentTaskWithStatus(Status.RemoteFileRemoved);
-                Assert.Equal(RemoteFile.Tasks.RemoteFileRemoved, held.Task);
-                Assert.Contains(done, t => t.Command == RemoteFile.Tasks.RemoteFileRemoved && t.Files.Contains(held));
-                phone.Disconnect();
+                    Assert.True(listener.Saw(TCPMessage.FilesDeleted.ToString()));
+                    Assert.False(File.Exists(device.File("smith.adli")));
+                    Assert.Equal(RemoteFile.Tasks.Removing, held.Task);
+                    // The device's answer, as the sync service reports it.
+                    tasks.NotifyCurrentTaskWithStatus(Status.RemoteFileRemoved);
+                    Assert.Equal(RemoteFile.Tasks.RemoteFileRemoved, held.Task);
+                    Assert.Contains(done, t => t.Command == RemoteFile.Tasks.RemoteFileRemoved && t.Files.Contains(held));
+                    phone.Disconnect();
+                }
             }
         }
 
