@@ -27,14 +27,16 @@ namespace MiraTix.Tests.ElneVo
                     string file = Path.Combine(dir.Path, DateTime.Now.ToString("dd-MM-yyyy") + ".log");
                     // Each message is written by its own thread: wait for one before the next.
                     // A writer closes the file just after its text shows: give it that moment.
-                    Func<string, bool> logged = text => LoopbackServer.WaitFor(() => File.Exists(file) && File.ReadAllText(file).Contains(text)) && SleepTrue();
+                    // The file is read shared for writing, so a look at it never makes a writer fail.
+                    Func<string> read = () => { using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))) return reader.ReadToEnd(); };
+                    Func<string, bool> logged = text => LoopbackServer.WaitFor(() => File.Exists(file) && read().Contains(text)) && SleepTrue();
                     logger.Append("prog", "kept error", LogLevel.Error);
                     Assert.True(logged("|Log From prog:kept error"));
                     logger.Append("prog", "dropped debug", LogLevel.Debug);
                     global::TorvoVan.Log.Print("dropped user debugging");
                     logger.Append("prog", "kept minimal", LogLevel.Minimal);
                     Assert.True(logged("kept minimal"));
-                    Assert.DoesNotContain("dropped", File.ReadAllText(file));
+                    Assert.DoesNotContain("dropped", read());
 
                     logger.LogLevel = LogLevel.DEBUG;
                     global::TorvoVan.Log.Print("user debugging shown");
