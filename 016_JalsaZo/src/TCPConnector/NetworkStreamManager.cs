@@ -256,6 +256,21 @@ namespace JalsaZo.TCPConnector
         public bool ReceivePacket(PacketHeaderDefinition.SystemPacketType pPacketTypeID
             , ref PacketHeader pData, ref string pMessages)
         {
+            // Cleared on every exit path, exceptions and thread aborts included, so Disconnect
+            // (and the finalizer that calls it) does not wait for a receive that has ended.
+            try
+            {
+                return ReceiveNextPacket(pPacketTypeID, ref pData, ref pMessages);
+            }
+            finally
+            {
+                m_ReceiveLooping = false;
+            }
+        }
+
+        private bool ReceiveNextPacket(PacketHeaderDefinition.SystemPacketType pPacketTypeID
+            , ref PacketHeader pData, ref string pMessages)
+        {
             m_ReceiveLooping = true;
 
             //Variables returned by this method...
