@@ -256,8 +256,10 @@ namespace JalsaZo.TCPConnector
         public bool ReceivePacket(PacketHeaderDefinition.SystemPacketType pPacketTypeID
             , ref PacketHeader pData, ref string pMessages)
         {
-            // Cleared on every exit path, exceptions and thread aborts included, so Disconnect
-            // (and the finalizer that calls it) does not wait for a receive that has ended.
+            // Set and cleared here only; cleared on every exit path, exceptions and thread aborts
+            // included, so Disconnect (and the finalizer that calls it) does not wait for a
+            // receive that has ended.
+            m_ReceiveLooping = true;
             try
             {
                 return ReceiveNextPacket(pPacketTypeID, ref pData, ref pMessages);
@@ -271,8 +273,6 @@ namespace JalsaZo.TCPConnector
         private bool ReceiveNextPacket(PacketHeaderDefinition.SystemPacketType pPacketTypeID
             , ref PacketHeader pData, ref string pMessages)
         {
-            m_ReceiveLooping = true;
-
             //Variables returned by this method...
             bool PacketFound = false;
             pMessages = string.Empty;
@@ -363,7 +363,6 @@ namespace JalsaZo.TCPConnector
                 }
             }
 
-            m_ReceiveLooping = false;
             return PacketFound;
         }
 
