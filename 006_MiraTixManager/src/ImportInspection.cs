@@ -155,7 +155,7 @@ namespace MiraTix.Manager
             foreach (ItemRecord itm in property.Rooms[roomIndex].Items)
             {
                 // get the property form name & appendTo address lines to uniquely identify images
-                string appendTo = FileFunctions.GetFileNameOnly(property.LocalPCFilePath);
+                string appendTo = FileFunctions.GetFileNameOnly(property.LocalPCFilePath ?? string.Empty);
                 if (string.IsNullOrWhiteSpace(appendTo))
                 {
                     appendTo = AddressType.GetAddressLine1(property.Address.Value);

@@ -13,11 +13,11 @@ namespace MiraTix.Tests.DeviceCommunication
 {
     /// <summary>
     /// The desktop's ZALDERENManager hosting the sync service in this process (the endpoints of the
-    /// test config, on loopback), and the handheld device stand-in talking to it.
+    /// app's own config, on loopback), and the handheld device stand-in talking to it.
     /// </summary>
     public class SyncServiceTests
     {
-        private const string DeviceUrl = "http://localhost:18080/ZALDERENSync";
+        private const string DeviceUrl = "http://localhost:8080/ZALDERENSync";
         private static readonly object Gate = new object();
         private static ZALDERENManager _manager;
         private static readonly TempFolder Working = new TempFolder();

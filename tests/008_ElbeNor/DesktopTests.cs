@@ -45,11 +45,19 @@ namespace MiraTix.Tests.Desktop
             {
                 string form = dir.File("12 Smith Rd.frm");
                 ZALDERENFormFile.MakeZALDERENFormFile(form, "AU-VIC-RE-PM-001 @1.0.0");
+                // Made on the device: no form path, and an item photo beside the retrieved file.
                 var report = ImportInspectionTests.Report("12 Smith Rd, Richmond VIC 3121", "Ann Lee");
-                report.LocalFormPath = form;
+                report.Rooms[0].Items[0].ImageFiles.Add(@"\My Documents\-1234_image0001.jpg");
+                string mobile = dir.File("smith.adli");
+                utils.SaveXml(mobile, report);
+                dir.File("-1234_image0001.jpg", "jpeg");
 
+                // As MainViewModel joins the sync manager's file manager to its user.
                 var files = ZALDERENFileManager.SetFileMangerSingletonInstance();
-                Assert.True(files.MobileFileToZALDERENForm(report, true, dir.Path));
+                files.CurrentUser = profile;
+                var retrieved = new RemoteFile(report) { FilePath = mobile, TempLocalPCPath = form };
+                Assert.True(files.MobileFileToZALDERENForm(retrieved));
+                Assert.True(File.Exists(Path.Combine(profile.CurrentUserSettings.LocalPhotosFolder, "12 Smith Rd, Richmon", "12 Smith Rd_image0001.jpg")));
 
                 var saved = new LibraryItem(new FileInfo(form), profile);
                 Assert.Equal("Ann Lee", saved.TenantName);
@@ -68,14 +76,15 @@ namespace MiraTix.Tests.Desktop
         }
 
         [Fact]
-        public void RemovingFilesAsksTheDeviceAndMarksThemRemovedOnItsAnswer()
+        public void SendAndRemoveOverTcpCompleteThroughSyncManagerOnTheDevicesAnswers()
         {
+            Profile();
             using (var device = new TempFolder())
+            using (var pc = new TempFolder())
             {
                 device.File("smith.adli", "<Property />");
                 int port = LoopbackServer.FreePort();
-                var listener = new RecordingListener { Folder = device.Path };
-                var (framework, connections) = TcpFrameworkTests.Listening(port, listener);
+                var (framework, connections) = TcpFrameworkTests.Listening(port, new RecordingListener { Folder = device.Path });
                 using (framework)
                 {
                     var phone = new HandheldDevice.TcpDevice(device.Path);
@@ -83,20 +92,24 @@ namespace MiraTix.Tests.Desktop
                     Assert.True(LoopbackServer.WaitFor(() => { lock (connections) return connections.Count == 1; }, 60000));
                     TcpConnectionInstance instance = connections[0].Instance;
 
-                    var done = new List<ElbeNor.Model.Task>();
-                    var tasks = new TaskManager(null, t => done.Add(t));
-                    tasks.SetClient(instance);
-                    var held = new RemoteFile { Name = "smith.adli", ExistsOnRemote = true };
-                    var gone = new RemoteFile { Name = "jones.adli", ExistsOnRemote = false };
-                    tasks.AddTask(new ElbeNor.Model.Task(RemoteFile.Tasks.DeleteRemoteFile, new[] { held, gone }));
+                    // As the app joins a TCP device: SyncManager listens to the connection and its
+                    // task manager sends through it (SetConnectedClient goes on to App's templates,
+                    // a WPF type that Mono cannot load, so the client is handed on here).
+                    var sync = SyncManager.Instance;
+                    sync.InstructionSet = new InternalToolKit.Components.Collections.ThreadSafeObservableCollection<RemoteFile>();
+                    instance.SetListener(sync);
+                    ((TaskManager)typeof(SyncManager).GetField("_taskManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sync)).SetClient(instance);
 
-                    Assert.True(listener.Saw(TCPMessage.FilesDeleted.ToString()));
+                    var sent = new RemoteFile { Name = "jones.adli", FilePath = pc.File("jones.adli", "<Property />") };
+                    var held = new RemoteFile { Name = "smith.adli", ExistsOnRemote = true };
+                    sync.AddTask(new ElbeNor.Model.Task(RemoteFile.Tasks.SendToDevice, new[] { sent }));
+                    Assert.True(LoopbackServer.WaitFor(() => sent.Task == RemoteFile.Tasks.SentToDevice, 30000), sent.Task.ToString());
+                    Assert.True(File.Exists(device.File("jones.adli")));
+
+                    // The send has completed, so the removal runs and completes on the device's answer.
+                    sync.AddTask(new ElbeNor.Model.Task(RemoteFile.Tasks.DeleteRemoteFile, new[] { held }));
+                    Assert.True(LoopbackServer.WaitFor(() => held.Task == RemoteFile.Tasks.RemoteFileRemoved, 30000), held.Task.ToString());
                     Assert.False(File.Exists(device.File("smith.adli")));
-                    Assert.Equal(RemoteFile.Tasks.Removing, held.Task);
-                    // The device's answer, as the sync service reports it.
-                    tasks.NotifyCurrentTaskWithStatus(Status.RemoteFileRemoved);
-                    Assert.Equal(RemoteFile.Tasks.RemoteFileRemoved, held.Task);
-                    Assert.Contains(done, t => t.Command == RemoteFile.Tasks.RemoteFileRemoved && t.Files.Contains(held));
                     phone.Disconnect();
                 }
             }

@@ -394,7 +394,12 @@ public sealed class SyncManager : IDisposable, ITcpConnectionListener {
     		_zalderenSync_CommandStatusChanged(Status.FilesUploaded);
     		break;
     	case TCPMessage.FileSent:
+    		// The send is done; then, as after the device's list, pending files and the next task go on.
+    		_zalderenSync_CommandStatusChanged(Status.SyncSuccessful);
     		_zalderenSync_CommandStatusChanged(Status.Completed);
+    		break;
+    	case TCPMessage.FilesDeleted:
+    		_zalderenSync_CommandStatusChanged(Status.RemoteFileRemoved);
     		break;
     	}
     }
