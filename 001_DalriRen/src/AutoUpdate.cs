@@ -1023,7 +1023,11 @@ namespace DalriRen
                 {
                     var updatedFileDest = GetLocalFilename(efvdFile, rootFolder);
                     efvdFile.FileName = updatedFileDest;
-                    pOutstandingFiles.Add(new OutstandingFileDetails(updatedFileSource, efvdFile));
+                    //Add the exe to the outstanding list only if it is not already there
+                    if (pOutstandingFiles.FindIndex(r => r.FileDetails.Name == efvdFile.Name) == -1)
+                    {
+                        pOutstandingFiles.Add(new OutstandingFileDetails(updatedFileSource, efvdFile));
+                    }
                 }
                 else
                 {

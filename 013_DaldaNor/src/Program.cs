@@ -189,9 +189,10 @@ namespace DaldaNor
                             if (updateFilesPresent)
                             {
                                 // Example arguments: /d "<StartupPath>\AutoUpdateRunning.run" /c
-                                // OutstandingUpdateFiles.txt || /r "ValdaTra"
-                                // MiraTix. The separator is passed as a separate token.
-                                procFileCopier.StartInfo.Arguments += " /c " + OUTSTANDING_FILE_LIST_FILENAME + " " + OUTSTANDING_FILE_SEPERATOR;
+                                // "<StartupPath>\OutstandingUpdateFiles.txt" || /r "ValdaTra"
+                                // MiraTix. The list is named where it was written, whatever the
+                                // working folder. The separator is passed as a separate token.
+                                procFileCopier.StartInfo.Arguments += " /c \"" + Application.StartupPath + @"\" + OUTSTANDING_FILE_LIST_FILENAME + "\" " + OUTSTANDING_FILE_SEPERATOR;
                             }
                             
                             if (m_RestartMiraTix)

@@ -15,6 +15,7 @@ namespace DaldaNor
         private readonly ProgressBar m_Progress = new ProgressBar { Dock = DockStyle.Top, Minimum = 0, Maximum = 100 };
         private readonly ListBox m_Messages = new ListBox { Dock = DockStyle.Fill };
         private readonly UpdateManager m_Manager;
+        private bool m_HadErrors;
 
         public frmMain(string restartExeName, string outstandingListPath, string separator, bool resetDownload)
         {
@@ -40,6 +41,7 @@ namespace DaldaNor
             {
                 if (pMessageType == AutoUpdate.MessageType.Error)
                 {
+                    m_HadErrors = true;
                     m_Messages.Items.Add("Error: " + pMessage);
                     return;
                 }
@@ -47,14 +49,23 @@ namespace DaldaNor
                 m_Progress.Value = Math.Max(0, Math.Min(100, pPercentageComplete));
                 if (pProcessStage == AutoUpdate.UpdateProcessStage.Finished)
                 {
-                    Program.HandleUpdateProgressMessage(pMessageType, pProcessStage, pMessage, pPercentageComplete);
+                    // After an error the hand-over waits until the user has read the run and closed the window.
+                    if (m_HadErrors)
+                        FormClosed += (s, e) => Program.HandleUpdateProgressMessage(pMessageType, pProcessStage, pMessage, pPercentageComplete);
+                    else
+                        Program.HandleUpdateProgressMessage(pMessageType, pProcessStage, pMessage, pPercentageComplete);
                 }
             }));
         }
 
         private void ShowMessage(string message)
         {
-            BeginInvoke(new Action(() => m_Messages.Items.Add(message)));
+            BeginInvoke(new Action(() =>
+            {
+                m_HadErrors = true;
+                // A list line shows one line of text: the error's own message follows on it.
+                m_Messages.Items.Add(message.Replace("\n", " "));
+            }));
         }
     }
 }

@@ -80,7 +80,7 @@ namespace MiraTix.Tests.Updater
     public class UpdaterTests
     {
         [Fact]
-        public void UpdateInstallsNewFilesListsTheExeForTheCopierAndThenIsUpToDate()
+        public void UpdateInstallsNewFilesAndListsThePendingExeForTheCopierOnce()
         {
             using (var site = new UpdateSite())
             {
@@ -97,22 +97,18 @@ namespace MiraTix.Tests.Updater
                 Assert.EndsWith("ValdaTra.exe", line);
                 Assert.Contains("||", line);
 
-                // The copier replaces the EXE from the list.
-                string copier = Path.Combine(Launcher.LauncherTests.Root, "stubs", "ZALDERENSilentFileCopier", "bin", "Debug", "net48", "ZALDERENSilentFileCopier.exe");
-                string flag = site.App.File("AutoUpdateRunning.run", "");
-                Launcher.LauncherTests.Run(copier, $"/d \"{flag}\" /c \"{site.Outstanding}\" ||");
-                Assert.Equal("new exe", File.ReadAllText(site.App.File("ValdaTra.exe")));
-                Assert.False(File.Exists(flag) || File.Exists(site.Outstanding));
-
-                File.WriteAllText(site.App.File("readme.txt"), "edited locally");
+                // A newer EXE before the copier has run: the pending one stays listed, once.
+                site.Server.File("updates/ValdaTra.exe", "newer exe");
+                var list = AutoUpdate.loadFileVersionList(site.Server.File("updates/ServerFileDetails.xml"));
+                list.EXEFileVersionList[0].VersionNumber = new VersionNumber("10.0.0");
+                UpdateSite.Save(list, site.Server.File("updates/ServerFileDetails.xml"));
                 Assert.Empty(site.Run());
-                Assert.Equal("edited locally", File.ReadAllText(site.App.File("readme.txt")));
-                Assert.False(File.Exists(site.Outstanding));
+                Assert.EndsWith("ValdaTra.exe", Assert.Single(File.ReadAllLines(site.Outstanding)));
             }
         }
 
         [Fact]
-        public void SilentRunOfTheUpdaterHandsTheExeToTheCopier()
+        public void SilentRunFromAnotherFolderHandsTheExeToTheCopierAndThenIsUpToDate()
         {
             using (var site = new UpdateSite())
             using (var bin = new TempFolder())
@@ -125,9 +121,16 @@ namespace MiraTix.Tests.Updater
                 File.WriteAllText(bin.File("ZALDERENSilentFileCopier"), $"#!/bin/sh\nexec mono '{copier}' \"$@\"\n");
                 System.Diagnostics.Process.Start("/bin/chmod", $"+x '{bin.File("ZALDERENSilentFileCopier")}'").WaitForExit();
 
-                Launcher.LauncherTests.Run(Path.Combine(site.App.Path, "DaldaNor.exe"), "/s", bin.Path, site.App.Path);
+                // Started from another folder, as the launcher starts it: the copier finds the list where the updater wrote it.
+                Launcher.LauncherTests.Run(Path.Combine(site.App.Path, "DaldaNor.exe"), "/s", bin.Path, bin.Path);
                 Assert.Equal("new readme", File.ReadAllText(site.App.File("readme.txt")));
                 Assert.True(LoopbackServer.WaitFor(() => File.ReadAllText(site.App.File("ValdaTra.exe")) == "new exe" && !File.Exists(site.App.File("AutoUpdateRunning.run"))));
+                Assert.False(File.Exists(site.Outstanding));
+
+                File.WriteAllText(site.App.File("readme.txt"), "edited locally");
+                Assert.Empty(site.Run());
+                Assert.Equal("edited locally", File.ReadAllText(site.App.File("readme.txt")));
+                Assert.False(File.Exists(site.Outstanding));
             }
         }
 
