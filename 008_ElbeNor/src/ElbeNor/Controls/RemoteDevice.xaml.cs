@@ -171,8 +171,8 @@ namespace ElbeNor.Controls
                 return;
 
             // Unless the user cancels, the drag is stopped as soon as any selected file has a task
-            // other than InValid or Failed.
-            if (remoteFiles.SelectedItems.OfType<RemoteFile>().FirstOrDefault(rf => rf.Task != RemoteFile.Tasks.InValid && rf.Task != RemoteFile.Tasks.Failed) != null)
+            // other than Nothing or Failed, the files that a retrieve takes.
+            if (remoteFiles.SelectedItems.OfType<RemoteFile>().FirstOrDefault(rf => rf.Task != RemoteFile.Tasks.Nothing && rf.Task != RemoteFile.Tasks.Failed) != null)
                 e.Action = DragAction.Cancel;
         }
 
@@ -180,7 +180,7 @@ namespace ElbeNor.Controls
         {
             // Reset first, then relax or tighten the menu; the rules only ever disable. No
             // selection disables everything. Any file not on the remote, or with a task other than
-            // InValid/Failed, disables Overwrite and SaveAs. Any file created on the device also
+            // Nothing/Failed (the files that a retrieve takes), disables Overwrite and SaveAs. Any file created on the device also
             // disables Overwrite. Remove stays enabled whenever something is selected.
             Overwrite.IsEnabled = false;
             SaveAs.IsEnabled = false;
@@ -199,7 +199,7 @@ namespace ElbeNor.Controls
                 Overwrite.IsEnabled = false;
                 SaveAs.IsEnabled = false;
             }
-            if (items.FirstOrDefault(rf => rf.Task != RemoteFile.Tasks.InValid && rf.Task != RemoteFile.Tasks.Failed) != null)
+            if (items.FirstOrDefault(rf => rf.Task != RemoteFile.Tasks.Nothing && rf.Task != RemoteFile.Tasks.Failed) != null)
             {
                 Overwrite.IsEnabled = false;
                 SaveAs.IsEnabled = false;

@@ -659,7 +659,8 @@ namespace ElbeNor.ViewModel
 			{
 				Process inspProc = new Process();
 				inspProc.StartInfo.FileName = Path.Combine(RegistrySettings.ZALDERENFormsFolder, "ZALDERENForms.exe");
-				inspProc.StartInfo.Arguments = "/P";
+				// "/a" adds a registration, as the launcher asks it.
+				inspProc.StartInfo.Arguments = "/a";
 				inspProc.EnableRaisingEvents = true;
 				// Process.Exited is raised on a thread-pool thread here, because no
 				// SynchronizingObject is set.

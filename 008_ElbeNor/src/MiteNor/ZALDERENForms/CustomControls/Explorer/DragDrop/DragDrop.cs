@@ -1,5 +1,7 @@
 using System.Collections;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace MiteNor.ZALDERENForms.CustomControls.Explorer.DragDrop
 {
@@ -61,6 +63,60 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer.DragDrop
     {
         /// <summary>The data format the explorer's own drags carry.</summary>
         public static readonly DataFormat DataFormat = DataFormats.GetDataFormat("MiteNor.ZALDERENForms.Explorer.DragDrop");
+
+        /// <summary>
+        /// Lets the items control take drops: WPF's DragEnter, DragOver and Drop on it reach the handler
+        /// with what lies under the pointer, and the effects that the handler sets go back to the drag.
+        /// </summary>
+        public static void SetDropHandler(ItemsControl target, IDropTarget handler)
+        {
+            target.AllowDrop = true;
+            target.DragEnter += (s, e) => Hand(target, e, handler.DragEnter);
+            target.DragOver += (s, e) => Hand(target, e, handler.DragOver);
+            target.Drop += (s, e) => Hand(target, e, handler.Drop);
+        }
+
+        private static void Hand(ItemsControl target, DragEventArgs e, System.Action<IDropInfo> handle)
+        {
+            var dropInfo = new DropInfo(target, e);
+            handle(dropInfo);
+            e.Effects = dropInfo.Effects;
+            e.Handled = true;
+        }
+    }
+
+    /// <summary>A drop from outside the explorer's own drags (so with no drag information) onto an items control.</summary>
+    internal class DropInfo : IDropInfo
+    {
+        public DropInfo(ItemsControl target, DragEventArgs e)
+        {
+            Data = e.Data;
+            KeyStates = e.KeyStates;
+            Effects = DragDropEffects.None;
+            VisualTarget = target;
+            // The item container under the pointer, at whatever depth of a tree.
+            var element = e.OriginalSource as DependencyObject;
+            while (element is Visual && element != target && ItemsControl.ItemsControlFromItemContainer(element) == null)
+            {
+                element = VisualTreeHelper.GetParent(element);
+            }
+            var owner = element == null ? null : ItemsControl.ItemsControlFromItemContainer(element);
+            VisualTargetItem = owner == null ? null : element as UIElement;
+            TargetItem = owner?.ItemContainerGenerator.ItemFromContainer(element);
+            TargetCollection = owner?.ItemsSource ?? target.ItemsSource;
+            InsertIndex = owner?.ItemContainerGenerator.IndexFromContainer(element) ?? target.Items.Count;
+        }
+
+        public object Data { get; }
+        public IDragInfo DragInfo => null;
+        public UIElement VisualTarget { get; }
+        public UIElement VisualTargetItem { get; }
+        public object TargetItem { get; }
+        public IEnumerable TargetCollection { get; }
+        public int InsertIndex { get; }
+        public DragDropKeyStates KeyStates { get; }
+        public DragDropEffects Effects { get; set; }
+        public System.Type DropTargetAdorner { get; set; }
     }
 
     public static class DragDropHelper
