@@ -135,7 +135,7 @@ namespace MiraTix.Tests.Desktop
         }
 
         [Fact]
-        public void ExplorerMakesFoldersCopiesMovesAndKeepsFavourites()
+        public void ExplorerMakesFoldersCopiesMovesDeletesAndKeepsFavourites()
         {
             using (var dir = new TempFolder())
             {
@@ -149,6 +149,10 @@ namespace MiraTix.Tests.Desktop
                 Assert.True(File.Exists(form));
                 Assert.False(Directory.Exists(first));
                 Assert.Equal("body", File.ReadAllText(Path.Combine(second, FileSystemWrapper.GetName(first), "a.frm")));
+
+                // Delete (Shift+Delete: for good) of a file and a folder with its contents.
+                MiteNor.ZALDERENForms.CustomControls.Explorer.Data.DirInfoDeleteHandler.Delete(new[] { new DirInfo(new FileInfo(form)), new DirInfo(new DirectoryInfo(second)) }, true);
+                Assert.False(File.Exists(form) || Directory.Exists(second));
 
                 PinnedItem.SaveFavouriteItems(new List<PinnedItem> { new PinnedItem(second), new PinnedItem(dir.Path, false) }, dir.Path);
                 var pinned = PinnedItem.LoadFavouriteItems(dir.Path);
