@@ -1023,11 +1023,7 @@ namespace DalriRen
                 {
                     var updatedFileDest = GetLocalFilename(efvdFile, rootFolder);
                     efvdFile.FileName = updatedFileDest;
-                    //Add the exe to the outstanding list only if it is not already there
-                    if (pOutstandingFiles.FindIndex(r => r.FileDetails.Name == efvdFile.Name) == -1)
-                    {
-                        pOutstandingFiles.Add(new OutstandingFileDetails(updatedFileSource, efvdFile));
-                    }
+                    AddOutstandingOnce(pOutstandingFiles, updatedFileSource, efvdFile);
                 }
                 else
                 {
@@ -1042,12 +1038,7 @@ namespace DalriRen
                         //The exe file has failed to be installed because it is currently being used
                         //Update the source file that will be installed on completion to the msi folder
                         efvdFile.FileName = copyToFile;
-                        //Add the exe to the outstanding list only if it is not already there
-                        var exists = pOutstandingFiles.FindIndex(r => r.FileDetails.Name == efvdFile.Name);
-                        if (exists == -1)
-                        {
-                            pOutstandingFiles.Add(new OutstandingFileDetails(updatedFileSource, efvdFile));
-                        }
+                        AddOutstandingOnce(pOutstandingFiles, updatedFileSource, efvdFile);
                     }
 
                     efvdFile.FileName = copyToFile;
@@ -1126,6 +1117,15 @@ namespace DalriRen
         }
 
         //Either mark a list of files that need updating as outstanding or return a list of the Files that exist in the source, case where no list is available
+        //Add the exe to the outstanding list only if it is not already there
+        private static void AddOutstandingOnce(List<OutstandingFileDetails> pOutstandingFiles, string pSource, FileVersionDetails pFile)
+        {
+            if (pOutstandingFiles.FindIndex(r => r.FileDetails.Name == pFile.Name) == -1)
+            {
+                pOutstandingFiles.Add(new OutstandingFileDetails(pSource, pFile));
+            }
+        }
+
         private void SetOutStandingFromPendingUpdateFiles(FileVersionList pLocalFileList, bool isPrimary)
         {
             if (pLocalFileList == null)
