@@ -164,12 +164,12 @@ namespace MiraTix.DeviceCommunication
             // Heart Beat Detection Functionality
             if (UserProfile.SingletonInstance.LocalSettings.CurrentLocalSettings.TerminalServer)
             {
-                // Heartbeat pings from the service restart this 5-second countdown; if it runs
-                // out, heartbeat_Flatlined treats the phone as disconnected.
+                // Heartbeat pings from the service (every 5 seconds) restart this 15-second
+                // countdown; if it runs out, heartbeat_Flatlined treats the phone as disconnected.
                 _tmrHeartBeat = new System.Timers.Timer();
                 _tmrHeartBeat.Enabled = false;
                 _tmrHeartBeat.Elapsed += heartbeat_Flatlined;
-                _tmrHeartBeat.Interval = 5000;
+                _tmrHeartBeat.Interval = 15000;
             }
 
             // Idle Update Functionality
@@ -827,7 +827,7 @@ namespace MiraTix.DeviceCommunication
             // Double tap stop to try ensure its stopped.
             if (_tmrHeartBeat != null)
             {
-                // Stop then Start restarts the full 5-second interval.
+                // Stop then Start restarts the full interval.
                 _tmrHeartBeat.Stop();
                 _tmrHeartBeat.Start();
             }

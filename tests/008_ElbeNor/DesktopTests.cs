@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BrateNia;
 using ElbeNor.Model;
 using ElbeNor.Utils;
@@ -75,6 +76,24 @@ namespace MiraTix.Tests.Desktop
             }
         }
 
+        // As the app joins a TCP device: SyncManager listens to the connection and its task manager
+        // works through it (SetConnectedClient goes on to App's templates, a WPF type that Mono
+        // cannot load, so the client is handed on here).
+        private static (TcpFramework, HandheldDevice.TcpDevice, SyncManager) JoinedOverTcp(string deviceFolder)
+        {
+            int port = LoopbackServer.FreePort();
+            var (framework, connections) = TcpFrameworkTests.Listening(port, new RecordingListener { Folder = deviceFolder });
+            var phone = new HandheldDevice.TcpDevice(deviceFolder);
+            Assert.True(phone.Connect("127.0.0.1", port));
+            Assert.True(LoopbackServer.WaitFor(() => { lock (connections) return connections.Count == 1; }, 60000));
+            TcpConnectionInstance instance = connections[0].Instance;
+            var sync = SyncManager.Instance;
+            sync.InstructionSet = new InternalToolKit.Components.Collections.ThreadSafeObservableCollection<RemoteFile>();
+            instance.SetListener(sync);
+            ((TaskManager)typeof(SyncManager).GetField("_taskManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sync)).SetClient(instance);
+            return (framework, phone, sync);
+        }
+
         [Fact]
         public void SendAndRemoveOverTcpCompleteThroughSyncManagerOnTheDevicesAnswers()
         {
@@ -83,23 +102,9 @@ namespace MiraTix.Tests.Desktop
             using (var pc = new TempFolder())
             {
                 device.File("smith.adli", "<Property />");
-                int port = LoopbackServer.FreePort();
-                var (framework, connections) = TcpFrameworkTests.Listening(port, new RecordingListener { Folder = device.Path });
+                var (framework, phone, sync) = JoinedOverTcp(device.Path);
                 using (framework)
                 {
-                    var phone = new HandheldDevice.TcpDevice(device.Path);
-                    Assert.True(phone.Connect("127.0.0.1", port));
-                    Assert.True(LoopbackServer.WaitFor(() => { lock (connections) return connections.Count == 1; }, 60000));
-                    TcpConnectionInstance instance = connections[0].Instance;
-
-                    // As the app joins a TCP device: SyncManager listens to the connection and its
-                    // task manager sends through it (SetConnectedClient goes on to App's templates,
-                    // a WPF type that Mono cannot load, so the client is handed on here).
-                    var sync = SyncManager.Instance;
-                    sync.InstructionSet = new InternalToolKit.Components.Collections.ThreadSafeObservableCollection<RemoteFile>();
-                    instance.SetListener(sync);
-                    ((TaskManager)typeof(SyncManager).GetField("_taskManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sync)).SetClient(instance);
-
                     var sent = new RemoteFile { Name = "jones.adli", FilePath = pc.File("jones.adli", "<Property />") };
                     var held = new RemoteFile { Name = "smith.adli", ExistsOnRemote = true };
                     sync.AddTask(new ElbeNor.Model.Task(RemoteFile.Tasks.SendToDevice, new[] { sent }));
@@ -112,6 +117,56 @@ namespace MiraTix.Tests.Desktop
                     Assert.False(File.Exists(device.File("smith.adli")));
                     phone.Disconnect();
                 }
+            }
+        }
+
+        [Fact]
+        public void RetrievesQueuedAtOnceGoOnByThemselvesPastAFileTheDeviceLacks()
+        {
+            var profile = Profile();
+            using (var device = new TempFolder())
+            using (var pc = new TempFolder())
+            {
+                var (framework, phone, sync) = JoinedOverTcp(device.Path);
+                // What MainViewModel.Load joins to FileUploadCompleted (SaveUploadedFiles), whose
+                // WPF fields keep the view model from loading under Mono: convert the files, remove
+                // the converted ones from the device, go on with the tasks.
+                SyncManager.FilesUploaded import = files => System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    var list = files.ToList();
+                    sync.FileManager.MobileFileToZALDERENForm(list);
+                    var converted = list.Where(f => f.Task == RemoteFile.Tasks.Completed).ToList();
+                    converted.ForEach(f => f.Task = RemoteFile.Tasks.DeleteRemoteFile);
+                    if (converted.Count > 0)
+                        sync.AddTask(new ElbeNor.Model.Task(RemoteFile.Tasks.DeleteRemoteFile, converted));
+                    sync.RunTasks();
+                });
+                sync.FileUploadCompleted += import;
+                sync.FileManager.CurrentUser = profile;
+                using (framework)
+                {
+                    var retrieves = new[] { "jones", "smith", "brown" }.Select(name =>
+                    {
+                        var report = ImportInspectionTests.Report("1 " + name + " St, Richmond VIC 3121", name);
+                        if (name != "jones")
+                            utils.SaveXml(device.File(name + ".adli"), report);
+                        // Each goes back into its form on the PC.
+                        ZALDERENFormFile.MakeZALDERENFormFile(pc.File(name + ".frm"), "AU-VIC-RE-PM-001 @1.0.0");
+                        return new RemoteFile(report) { Name = name + ".adli", ExistsOnRemote = true, TempLocalPCPath = pc.File(name + ".frm") };
+                    }).ToList();
+
+                    // One task per file, as PrepPareFilesForUpload queues them; the first runs at once.
+                    foreach (RemoteFile file in retrieves)
+                        sync.AddTask(new ElbeNor.Model.Task(RemoteFile.Tasks.RetrieveFromDevice, file));
+
+                    Assert.True(LoopbackServer.WaitFor(() => retrieves.All(f => f.Task == RemoteFile.Tasks.Failed || f.Task == RemoteFile.Tasks.RemoteFileRemoved), 30000),
+                        string.Join(", ", retrieves.Select(f => f.Task)));
+                    Assert.Equal(RemoteFile.Tasks.Failed, retrieves[0].Task);
+                    Assert.Equal(new[] { "1 smith St, Richmond VIC 3121", "1 brown St, Richmond VIC 3121" }, retrieves.Skip(1).Select(f => new LibraryItem(new FileInfo(f.TempLocalPCPath), profile).Address));
+                    Assert.Empty(Directory.GetFiles(device.Path, "*.adli"));
+                    phone.Disconnect();
+                }
+                sync.FileUploadCompleted -= import;
             }
         }
 

@@ -126,6 +126,7 @@ namespace MiraTix.DeviceCommunication.TcpCommunicationsFramework
         private readonly object _requests = new object();
         private ITcpConnectionListener _listener;
         private int _inspectionCount;
+        private volatile bool _left;
 
         internal TcpConnectionInstance(TCPConnector connector, Action<TcpConnectionInstance> disconnected)
         {
@@ -135,7 +136,9 @@ namespace MiraTix.DeviceCommunication.TcpCommunicationsFramework
             Name = "Device at " + connector.RemoteEndPoint.Address;
             connector.OnTCPConnectorProgressUpdate += (s, e) =>
             {
-                if (e.Type == MessageEventArgs.MessageType.Disconnection) _disconnected(this);
+                if (e.Type != MessageEventArgs.MessageType.Disconnection) return;
+                _left = true;
+                _disconnected(this);
             };
         }
 
@@ -189,7 +192,13 @@ namespace MiraTix.DeviceCommunication.TcpCommunicationsFramework
                 foreach (string name in files)
                 {
                     GetFileCommand get = new GetFileCommand(name, true);
-                    if (!Execute(get)) return;
+                    // A file the device cannot give is left out (the import marks it failed); a
+                    // device that has left ends the request quietly.
+                    if (!Execute(get))
+                    {
+                        if (_left || !_connector.Connected) return;
+                        continue;
+                    }
                     TCPFile file = new TCPFile(name, get.Reply);
                     _listener?.RecieveFile(this, file);
                     if (_listener != null && !_listener.CheckFileRecieved(this, file.FileName, file.Data.Length))

@@ -209,8 +209,8 @@ namespace ElbeNor.Utils
         }
 
         /// <summary>
-        /// Pass false for the "done" records, which only report through TaskCompletedAction and do
-        /// not start queued work themselves.
+        /// Pass false for the ReceivedFromDevice record, which only reports through
+        /// TaskCompletedAction: the import of the received files starts the queued work again.
         /// </summary>
         void CurrentTaskCompleted(bool startNextProcess)
         {
@@ -249,19 +249,14 @@ namespace ElbeNor.Utils
                     ProcessSendToDevice(_currentTask.Files);
                     break;
                 case RemoteFile.Tasks.SentToDevice:
-                    CurrentTaskCompleted(false);
-                    // An empty stack leads only to ProcessCompletedAction. Tasks still pending
-                    // wait for the next AddTask or Start.
-                    if (_tasks.Count == 0)
-                        ProcessNextTask();
+                    // The next pending task runs; with none left, ProcessCompletedAction.
+                    CurrentTaskCompleted(true);
                     break;
                 case RemoteFile.Tasks.DeleteRemoteFile:
                     ProcessRemoveRemoteFiles(_currentTask.Files);
                     break;
                 case RemoteFile.Tasks.RemoteFileRemoved:
-                    CurrentTaskCompleted(false);
-                    if (_tasks.Count == 0)
-                        ProcessNextTask();
+                    CurrentTaskCompleted(true);
                     break;
 
                 default:
