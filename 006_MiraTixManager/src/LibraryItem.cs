@@ -169,7 +169,8 @@ namespace MiraTix.Manager
 
         /// <summary>
         /// The form's fields for the given kind: the first alternative of its association
-        /// ("a|b1,b2": a, or b1 and b2) whose fields all stand in the form. Without one, fieldLines
+        /// ("a|b1,b2": a, or b1 and b2) whose fields all stand in the form; where none does, the
+        /// first alternative, so that a writer adds its fields. Without an association, fieldLines
         /// is returned.
         /// </summary>
         public string[] GetProperFieldName(string[] fieldLines, FieldAssociations.ZALDERENFieldType fieldType)
@@ -180,15 +181,8 @@ namespace MiraTix.Manager
                 return fieldLines;
             }
             Dictionary<string, string> fields = _file.FormFields;
-            foreach (string alternative in TorvoVan.Utils.ConvertXMLSafeStringToListOfString(names))
-            {
-                string[] lines = alternative.Split(',').Select(l => l.Trim()).ToArray();
-                if (lines.All(fields.ContainsKey))
-                {
-                    return lines;
-                }
-            }
-            return fieldLines;
+            List<string[]> alternatives = TorvoVan.Utils.ConvertXMLSafeStringToListOfString(names).Select(a => a.Split(',').Select(l => l.Trim()).ToArray()).ToList();
+            return alternatives.FirstOrDefault(lines => lines.All(fields.ContainsKey)) ?? alternatives.FirstOrDefault() ?? fieldLines;
         }
 
         /// <summary>
@@ -251,7 +245,7 @@ namespace MiraTix.Manager
         {
             string[] lines = GetProperFieldName(null, fieldType);
             if (lines == null) return string.Empty;
-            return string.Join(", ", lines.Select(l => _file.FormFields[l]).Where(v => !string.IsNullOrWhiteSpace(v)).Select(v => v.Trim()));
+            return string.Join(", ", lines.Where(_file.FormFields.ContainsKey).Select(l => _file.FormFields[l]).Where(v => !string.IsNullOrWhiteSpace(v)).Select(v => v.Trim()));
         }
 
         private static bool IsYes(string value)

@@ -171,6 +171,29 @@ namespace MiraTix.Tests.Desktop
         }
 
         [Fact]
+        public void AddressTypedForANewInspectionIsWrittenIntoItsForm()
+        {
+            var profile = Profile();
+            using (var dir = new TempFolder())
+            {
+                // As SetPreviewFormFromTemplate makes the preview, then the AddressBox sets its address.
+                string form = dir.File("new.frm");
+                ZALDERENFormFile.MakeZALDERENFormFile(form, profile.LocalSettings.GetFormTitle("Entry Condition Report"));
+                var files = ZALDERENFileManager.SetFileMangerSingletonInstance();
+                files.CurrentUser = profile;
+                LibraryItem preview = files.ToLibraryItem(form);
+                preview.IsInPreviewMode = true;
+                Assert.Equal(string.Empty, preview.Address);
+                preview.Address = "21 High St, Northcote VIC 3070";
+                preview.Save();
+
+                var saved = new LibraryItem(new FileInfo(form), profile);
+                Assert.Equal("21 High St, Northcote VIC 3070", saved.Address);
+                Assert.True(files.ValidateProperty(saved));
+            }
+        }
+
+        [Fact]
         public void HistoryKeepsTheNewestWithinItsCapacityAndReloads()
         {
             Profile();
