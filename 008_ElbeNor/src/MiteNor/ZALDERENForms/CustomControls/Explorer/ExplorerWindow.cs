@@ -30,8 +30,10 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer
                 ItemsSource = new Binding(DirInfo.ChildrenPropertyName),
                 VisualTree = nameFactory
             };
-            // Expanding a folder loads its children (DirInfo.IsExpanded).
-            FolderTree.ItemContainerStyle = ItemStyle(typeof(TreeViewItem), TreeViewItem.IsSelectedProperty);
+            // Expanding a folder loads its children (DirInfo.IsExpanded). The tree's selection is its
+            // own and moves the current folder; DirInfo.IsSelected is the list's, so a selection made
+            // there (where the same DirInfo objects stand) does not navigate.
+            FolderTree.ItemContainerStyle = new Style(typeof(TreeViewItem));
             FolderTree.ItemContainerStyle.Setters.Add(new Setter(TreeViewItem.IsExpandedProperty, new Binding(DirInfo.IsExpandedPropertyName) { Mode = BindingMode.TwoWay }));
             FolderTree.SetBinding(ItemsControl.ItemsSourceProperty, "SystemDirectorySource");
             FolderTree.SelectedItemChanged += (s, e) =>
