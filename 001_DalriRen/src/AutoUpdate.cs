@@ -1116,7 +1116,6 @@ namespace DalriRen
             }
         }
 
-        //Either mark a list of files that need updating as outstanding or return a list of the Files that exist in the source, case where no list is available
         //Add the exe to the outstanding list only if it is not already there
         private static void AddOutstandingOnce(List<OutstandingFileDetails> pOutstandingFiles, string pSource, FileVersionDetails pFile)
         {
@@ -1126,6 +1125,7 @@ namespace DalriRen
             }
         }
 
+        //Either mark a list of files that need updating as outstanding or return a list of the Files that exist in the source, case where no list is available
         private void SetOutStandingFromPendingUpdateFiles(FileVersionList pLocalFileList, bool isPrimary)
         {
             if (pLocalFileList == null)
