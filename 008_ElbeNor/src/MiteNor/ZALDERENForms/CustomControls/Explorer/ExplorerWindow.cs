@@ -42,7 +42,8 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer
             };
 
             // The view models act on DirInfo.IsSelected (MainViewModel.SelectedFiles).
-            FolderView.ItemContainerStyle = ItemStyle(typeof(ListViewItem), ListBoxItem.IsSelectedProperty);
+            FolderView.ItemContainerStyle = new Style(typeof(ListViewItem));
+            FolderView.ItemContainerStyle.Setters.Add(new Setter(ListBoxItem.IsSelectedProperty, new Binding(DirInfo.IsSelectedPropertyName) { Mode = BindingMode.TwoWay }));
             var columns = new GridView();
             columns.Columns.Add(new GridViewColumn { Header = "Name", CellTemplate = NameCell() });
             columns.Columns.Add(new GridViewColumn { Header = "Date Modified", DisplayMemberBinding = new Binding(nameof(DirInfo.DateModified)) });
@@ -120,14 +121,6 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer
             grid.Children.Add(left);
             grid.Children.Add(right);
             Content = grid;
-        }
-
-        /// <summary>Item containers whose selection follows the item's IsSelected, both ways.</summary>
-        private static Style ItemStyle(System.Type containerType, DependencyProperty isSelected)
-        {
-            var style = new Style(containerType);
-            style.Setters.Add(new Setter(isSelected, new Binding(DirInfo.IsSelectedPropertyName) { Mode = BindingMode.TwoWay }));
-            return style;
         }
 
         /// <summary>
