@@ -79,7 +79,7 @@ namespace MiraTix.Tests.Desktop
         // As the app joins a TCP device: SyncManager listens to the connection and its task manager
         // works through it (SetConnectedClient goes on to App's templates, a WPF type that Mono
         // cannot load, so the client is handed on here).
-        private static (TcpFramework, HandheldDevice.TcpDevice, SyncManager) JoinedOverTcp(string deviceFolder)
+        private static (TcpFramework, HandheldDevice.TcpDevice, SyncManager, TaskManager) JoinedOverTcp(string deviceFolder)
         {
             int port = LoopbackServer.FreePort();
             var (framework, connections) = TcpFrameworkTests.Listening(port, new RecordingListener { Folder = deviceFolder });
@@ -90,8 +90,9 @@ namespace MiraTix.Tests.Desktop
             var sync = SyncManager.Instance;
             sync.InstructionSet = new InternalToolKit.Components.Collections.ThreadSafeObservableCollection<RemoteFile>();
             instance.SetListener(sync);
-            ((TaskManager)typeof(SyncManager).GetField("_taskManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sync)).SetClient(instance);
-            return (framework, phone, sync);
+            var tasks = (TaskManager)typeof(SyncManager).GetField("_taskManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sync);
+            tasks.SetClient(instance);
+            return (framework, phone, sync, tasks);
         }
 
         [Fact]
@@ -102,18 +103,29 @@ namespace MiraTix.Tests.Desktop
             using (var pc = new TempFolder())
             {
                 device.File("smith.adli", "<Property />");
-                var (framework, phone, sync) = JoinedOverTcp(device.Path);
+                var (framework, phone, sync, tasks) = JoinedOverTcp(device.Path);
                 using (framework)
                 {
-                    var sent = new RemoteFile { Name = "jones.adli", FilePath = pc.File("jones.adli", "<Property />") };
+                    // Listed for sending as PrepareLibraryItemsForDownload lists them.
+                    RemoteFile Listed(string name)
+                    {
+                        var file = new RemoteFile { Name = name, FilePath = pc.File(name, "<Property />"), Task = RemoteFile.Tasks.SendToDevice };
+                        sync.InstructionSet.Add(file);
+                        return file;
+                    }
+                    var sent = Listed("jones.adli");
+                    var second = Listed("brown.adli");
                     var held = new RemoteFile { Name = "smith.adli", ExistsOnRemote = true };
                     sync.AddTask(new ElbeNor.Model.Task(RemoteFile.Tasks.SendToDevice, new[] { sent }));
-                    Assert.True(LoopbackServer.WaitFor(() => sent.Task == RemoteFile.Tasks.SentToDevice, 30000), sent.Task.ToString());
-                    Assert.True(File.Exists(device.File("jones.adli")));
-
-                    // The send has completed, so the removal runs and completes on the device's answer.
+                    // While it is being sent, a second send and a removal are queued at once: each
+                    // runs and completes on the device's answers.
+                    sync.AddTask(new ElbeNor.Model.Task(RemoteFile.Tasks.SendToDevice, new[] { second }));
                     sync.AddTask(new ElbeNor.Model.Task(RemoteFile.Tasks.DeleteRemoteFile, new[] { held }));
-                    Assert.True(LoopbackServer.WaitFor(() => held.Task == RemoteFile.Tasks.RemoteFileRemoved, 30000), held.Task.ToString());
+                    Assert.True(LoopbackServer.WaitFor(() => sent.Task == RemoteFile.Tasks.SentToDevice && second.Task == RemoteFile.Tasks.SentToDevice
+                        && held.Task == RemoteFile.Tasks.RemoteFileRemoved && tasks.CurrentTask == null, 30000),
+                        string.Join(", ", sent.Task, second.Task, held.Task, tasks.CurrentTask?.Command));
+                    Assert.True(File.Exists(device.File("jones.adli")));
+                    Assert.True(File.Exists(device.File("brown.adli")));
                     Assert.False(File.Exists(device.File("smith.adli")));
                     phone.Disconnect();
                 }
@@ -127,7 +139,7 @@ namespace MiraTix.Tests.Desktop
             using (var device = new TempFolder())
             using (var pc = new TempFolder())
             {
-                var (framework, phone, sync) = JoinedOverTcp(device.Path);
+                var (framework, phone, sync, _) = JoinedOverTcp(device.Path);
                 // What MainViewModel.Load joins to FileUploadCompleted (SaveUploadedFiles), whose
                 // WPF fields keep the view model from loading under Mono: convert the files, remove
                 // the converted ones from the device, go on with the tasks.

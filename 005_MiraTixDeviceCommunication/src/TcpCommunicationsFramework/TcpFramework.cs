@@ -228,6 +228,8 @@ namespace MiraTix.DeviceCommunication.TcpCommunicationsFramework
             {
                 foreach (string file in files)
                 {
+                    // A file no longer here is left out; a device that has left ends the request quietly.
+                    if (!File.Exists(file)) continue;
                     if (!Execute(new PutFileCommand(Path.GetFileName(file), File.ReadAllBytes(file)))) return;
                 }
                 _listener?.OperationCompleted(this, TCPMessage.FileSent);
