@@ -69,6 +69,8 @@ namespace MiraTix.DeviceCommunication
         /// Once set, DoServiceCommand returns null without calling the service.
         /// </summary>
         private bool _isShuttingDown = false;
+        private readonly object _callbackOrder = new object();
+        private System.Threading.Tasks.Task _callbacks = System.Threading.Tasks.Task.FromResult(0);
         #endregion
 
         #region Public Fields
@@ -811,8 +813,22 @@ namespace MiraTix.DeviceCommunication
             ClientIdentifier = uid + @"'s Windows Phone";
             Name = ClientIdentifier;
             Type = SyncClientType.WindowsPhone;
-            if (ConnectedChanged != null)
-                ConnectedChanged(status, uid);
+            InCallbackOrder(() =>
+            {
+                if (ConnectedChanged != null)
+                    ConnectedChanged(status, uid);
+            });
+        }
+
+        /// <summary>
+        /// Runs the work of the service's callbacks one after another, in the order the service
+        /// sent them, off the callback's thread: a call back into the service from that thread
+        /// would block until its timeout.
+        /// </summary>
+        private void InCallbackOrder(Action work)
+        {
+            lock (_callbackOrder)
+                _callbacks = _callbacks.ContinueWith(_ => work(), System.Threading.Tasks.TaskScheduler.Default);
         }
 
         /// <summary>
@@ -853,38 +869,37 @@ namespace MiraTix.DeviceCommunication
                 case Status.Idle:
                     // Idle starts the 2-second idle countdown. Every other status cancels it.
                     _tmrIdleDetection.Enabled = true;
-                    OnCommandStatusChanged(status);
+                    InCallbackOrder(() => OnCommandStatusChanged(status));
                     break;
                 case Status.ReadyToZALDEREN:
                     // On ReadyToZALDEREN the files are fetched and the service is set back to
-                    // Idle. The calls to the service are made off the callback's thread, which a
-                    // call back into the service would block until its timeout.
+                    // Idle, in callback order (see InCallbackOrder).
                     _tmrIdleDetection.Enabled = false;
-                    ThreadPool.QueueUserWorkItem(_ => { completeDownloadFromPhone(); OnCommandStatusChanged(status); });
+                    InCallbackOrder(() => { completeDownloadFromPhone(); OnCommandStatusChanged(status); });
                     break;
                 case Status.CompleteSendToZALDEREN: // received from the phone indicating it has successfully sent files
                     // Actually find that the service can now call ZALDERENManager with its own ReadyToZALDEREN
                     _tmrIdleDetection.Enabled = false;
-                    OnCommandStatusChanged(status);
+                    InCallbackOrder(() => OnCommandStatusChanged(status));
                     break;
                 case Status.SendPhoneListCompleted:
                     // get filelist completed
                     _tmrIdleDetection.Enabled = false;
                     // Fetches and parses the list before listeners are notified, so their handlers
-                    // see the new PhoneFileList; off the callback's thread, as above.
-                    ThreadPool.QueueUserWorkItem(_ => { getPhoneListCompleted(); OnCommandStatusChanged(status); });
+                    // see the new PhoneFileList; in callback order, as above.
+                    InCallbackOrder(() => { getPhoneListCompleted(); OnCommandStatusChanged(status); });
                     break;
                 case Status.CompleteSendToPhone:
                     _tmrIdleDetection.Enabled = false;
-                    ThreadPool.QueueUserWorkItem(_ => { uploadToPhoneCompleted(); OnCommandStatusChanged(status); });
+                    InCallbackOrder(() => { uploadToPhoneCompleted(); OnCommandStatusChanged(status); });
                     break;
                 case Status.DeleteInspectionsComplete:
                     _tmrIdleDetection.Enabled = false;
                     DoStatusCompleted();
-                    OnCommandStatusChanged(status);
+                    InCallbackOrder(() => OnCommandStatusChanged(status));
                     break;
                 default:
-                    OnCommandStatusChanged(status);
+                    InCallbackOrder(() => OnCommandStatusChanged(status));
                     _tmrIdleDetection.Enabled = false;
                     break;
             }
