@@ -235,6 +235,10 @@ namespace MiraTix.Tests.Desktop
 
                 string form = dir.File("a.frm", "body");
                 FileSystemWrapper.MoveCopyFiles(first, new[] { form }, false, false);
+                // Pasted into its own folder an item stays where it is, and the rest of the paste goes on.
+                string note = dir.File("b.frm", "note");
+                FileSystemWrapper.MoveCopyFiles(first, new[] { Path.Combine(first, "a.frm"), note }, false, false);
+                Assert.Equal("note", File.ReadAllText(Path.Combine(first, "b.frm")));
                 FileSystemWrapper.MoveCopyFiles(second, new[] { first }, true, false);
                 Assert.True(File.Exists(form));
                 Assert.False(Directory.Exists(first));

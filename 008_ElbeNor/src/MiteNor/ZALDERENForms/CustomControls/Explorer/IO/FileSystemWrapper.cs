@@ -114,6 +114,9 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer.IO
             foreach (string path in paths)
             {
                 string destination = System.IO.Path.Combine(targetFolder, GetName(path));
+                // Pasted or copied into its own folder, an item stays where it is.
+                if (string.Equals(destination, path, StringComparison.OrdinalIgnoreCase))
+                    continue;
                 if (Directory.Exists(path))
                 {
                     if (move) FileSystem.MoveDirectory(path, destination, ui);
