@@ -1,8 +1,10 @@
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Threading;
 using MiteNor.ZALDERENForms.CustomControls.Explorer.Data;
 
 namespace MiteNor.ZALDERENForms.CustomControls.Explorer
@@ -23,13 +25,7 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer
 
         public ExplorerWindow()
         {
-            var nameFactory = new FrameworkElementFactory(typeof(TextBlock));
-            nameFactory.SetBinding(TextBlock.TextProperty, new Binding(nameof(DirInfo.Name)));
-            FolderTree.ItemTemplate = new HierarchicalDataTemplate(typeof(DirInfo))
-            {
-                ItemsSource = new Binding(DirInfo.ChildrenPropertyName),
-                VisualTree = nameFactory
-            };
+            FolderTree.ItemTemplate = NameCell(new HierarchicalDataTemplate(typeof(DirInfo)) { ItemsSource = new Binding(DirInfo.ChildrenPropertyName) }, FolderTree);
             // Expanding a folder loads its children (DirInfo.IsExpanded). The tree's selection is its
             // own and moves the current folder; DirInfo.IsSelected is the list's, so a selection made
             // there (where the same DirInfo objects stand) does not navigate.
@@ -40,12 +36,15 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer
             {
                 if (e.NewValue is DirInfo dir && DataContext is ViewModel.ExplorerWindowViewModel vm) vm.CurrentDirectory = dir;
             };
+            // The tree's New Folder renames there; its edit ends as the list's does, through the tree's commit.
+            EditableCollection.SetListenToSelectionChanged(FolderTree, true);
+            FolderTree.SetBinding(EditableCollection.CommitCommandProperty, "TreeViewEditCommit");
 
             // The view models act on DirInfo.IsSelected (MainViewModel.SelectedFiles).
             FolderView.ItemContainerStyle = new Style(typeof(ListViewItem));
             FolderView.ItemContainerStyle.Setters.Add(new Setter(ListBoxItem.IsSelectedProperty, new Binding(DirInfo.IsSelectedPropertyName) { Mode = BindingMode.TwoWay }));
             var columns = new GridView();
-            columns.Columns.Add(new GridViewColumn { Header = "Name", CellTemplate = NameCell() });
+            columns.Columns.Add(new GridViewColumn { Header = "Name", CellTemplate = NameCell(new DataTemplate(typeof(DirInfo)), FolderView) });
             columns.Columns.Add(new GridViewColumn { Header = "Date Modified", DisplayMemberBinding = new Binding(nameof(DirInfo.DateModified)) });
             columns.Columns.Add(new GridViewColumn { Header = "Type", DisplayMemberBinding = new Binding(nameof(DirInfo.Ext)) });
             columns.Columns.Add(new GridViewColumn { Header = "Size", DisplayMemberBinding = new Binding(nameof(DirInfo.Size)) });
@@ -124,10 +123,12 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer
         }
 
         /// <summary>
-        /// The name, or while the item is in edit mode (Rename) an edit box with the keyboard focus:
-        /// Enter commits through EditableCollection (and DirInfo renames the file), Escape cancels.
+        /// The name, or while the item is in edit mode (Rename, New Folder) an edit box: Enter
+        /// commits through EditableCollection (and DirInfo renames the file), Escape cancels. A
+        /// folder can stand in the tree and in the list at once: the box of the view holding the
+        /// edit takes the keyboard focus, and either box ends that one edit.
         /// </summary>
-        private DataTemplate NameCell()
+        private DataTemplate NameCell(DataTemplate template, ItemsControl view)
         {
             var name = new FrameworkElementFactory(typeof(TextBlock), "name");
             name.SetBinding(TextBlock.TextProperty, new Binding(nameof(DirInfo.Name)));
@@ -135,10 +136,17 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer
             edit.SetBinding(TextBox.TextProperty, new Binding(nameof(DirInfo.Name)) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
             edit.SetValue(VisibilityProperty, Visibility.Collapsed);
             edit.SetValue(EditableCollection.IsChildOfEditableCollectionViewProperty, true);
+            edit.SetBinding(TagProperty, new Binding(DirInfo.IsInEditModePropertyName) { NotifyOnTargetUpdated = true });
+            edit.AddHandler(Binding.TargetUpdatedEvent, new System.EventHandler<DataTransferEventArgs>((s, e) =>
+            {
+                var box = (TextBox)s;
+                if (box.Tag is true && EditingView(box.DataContext) == view)
+                    box.Dispatcher.BeginInvoke(DispatcherPriority.Input, new System.Action(() => box.Focus()));
+            }));
             edit.AddHandler(KeyDownEvent, new KeyEventHandler((s, e) =>
             {
-                if (e.Key == Key.Enter) EditableCollection.Commit.Execute(FolderView);
-                else if (e.Key == Key.Escape) EditableCollection.Cancel.Execute(FolderView);
+                if (e.Key == Key.Enter) EditableCollection.Commit.Execute(EditingView(((FrameworkElement)s).DataContext));
+                else if (e.Key == Key.Escape) EditableCollection.Cancel.Execute(EditingView(((FrameworkElement)s).DataContext));
             }));
             var cell = new FrameworkElementFactory(typeof(Grid), "cell");
             cell.AppendChild(name);
@@ -147,10 +155,15 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer
             var editing = new DataTrigger { Binding = new Binding(DirInfo.IsInEditModePropertyName), Value = true };
             editing.Setters.Add(new Setter(VisibilityProperty, Visibility.Collapsed, "name"));
             editing.Setters.Add(new Setter(VisibilityProperty, Visibility.Visible, "edit"));
-            editing.Setters.Add(new Setter(FocusManager.FocusedElementProperty, new Binding { ElementName = "edit" }, "cell"));
-            var template = new DataTemplate(typeof(DirInfo)) { VisualTree = cell };
+            template.VisualTree = cell;
             template.Triggers.Add(editing);
             return template;
+        }
+
+        /// <summary>The view holding the item's edit: the tree when its New Folder began it, else the list.</summary>
+        private ItemsControl EditingView(object item)
+        {
+            return ((IEditableCollectionView)FolderTree.Items).CurrentEditItem == item ? (ItemsControl)FolderTree : FolderView;
         }
 
         private static MenuItem AddItem(ContextMenu menu, string name, string header, ICommand command)
