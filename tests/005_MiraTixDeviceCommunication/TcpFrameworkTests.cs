@@ -39,8 +39,10 @@ namespace MiraTix.Tests.DeviceCommunication
             var connections = new List<ConnectionEventArgs>();
             framework.Connection += (s, e) =>
             {
-                lock (connections) connections.Add(e);
+                // Listened to before it is listed, so a caller that takes the listed connection on
+                // to its own listener keeps it.
                 if (e.Connected) e.Instance.SetListener(listener);
+                lock (connections) connections.Add(e);
             };
             Assert.True(framework.RestartServer(port));
             return (framework, connections);
