@@ -239,6 +239,14 @@ namespace MiraTix.Tests.Desktop
                 string note = dir.File("b.frm", "note");
                 FileSystemWrapper.MoveCopyFiles(first, new[] { Path.Combine(first, "a.frm"), note }, false, false);
                 Assert.Equal("note", File.ReadAllText(Path.Combine(first, "b.frm")));
+                // A folder pasted into itself or into a folder inside it stays as it is, and the rest goes on.
+                string inner = FileSystemWrapper.CreateNewFolder(first);
+                string other = dir.File("c.frm", "other");
+                FileSystemWrapper.MoveCopyFiles(first, new[] { first, other }, false, false);
+                FileSystemWrapper.MoveCopyFiles(inner, new[] { first }, true, false);
+                Assert.Equal(new[] { "a.frm", "b.frm", "c.frm" }, Directory.GetFiles(first).Select(Path.GetFileName).OrderBy(n => n));
+                Assert.Equal(new[] { inner }, Directory.GetDirectories(first));
+                Directory.Delete(inner);
                 FileSystemWrapper.MoveCopyFiles(second, new[] { first }, true, false);
                 Assert.True(File.Exists(form));
                 Assert.False(Directory.Exists(first));

@@ -117,6 +117,10 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer.IO
                 // Pasted or copied into its own folder, an item stays where it is.
                 if (string.Equals(destination, path, StringComparison.OrdinalIgnoreCase))
                     continue;
+                // Pasted into itself or into a folder inside it, a folder stays where it is.
+                char separator = System.IO.Path.DirectorySeparatorChar;
+                if ((targetFolder.TrimEnd(separator) + separator).StartsWith(path.TrimEnd(separator) + separator, StringComparison.OrdinalIgnoreCase))
+                    continue;
                 if (Directory.Exists(path))
                 {
                     if (move) FileSystem.MoveDirectory(path, destination, ui);
