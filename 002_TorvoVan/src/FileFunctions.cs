@@ -81,8 +81,8 @@ namespace TorvoVan
         }
 
         /// <summary>
-        /// Returns true when no lock info file exists, or when it could be opened and both
-        /// companion files were deleted. An IOException while opening the info file is taken to
+        /// Returns true when no lock info file exists, or when the lock file could be opened and both
+        /// companion files were deleted. An IOException while opening the lock file is taken to
         /// mean the lock is still in use, and gives false.
         /// </summary>
         private bool clearLockFiles(string lockInfoPath, string lockPath)
@@ -97,7 +97,7 @@ namespace TorvoVan
                 }
 
                 // Opened and closed only to probe whether the file can be opened; nothing is read.
-                fsLck = new FileStream(lockInfoPath, FileMode.Open);
+                fsLck = new FileStream(lockPath, FileMode.OpenOrCreate);
                 fsLck.Close();
 
                 Utils.SafeFileDelete(lockPath);
@@ -178,6 +178,7 @@ namespace TorvoVan
                 if (lockStream != null)
                 {
                     lockStream.Close();
+                    Utils.SafeFileDelete(lockPath);
                     m_Filestreams.Remove(pFilepath);
                 }
                 if (infoStream != null)

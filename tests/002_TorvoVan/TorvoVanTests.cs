@@ -46,6 +46,8 @@ namespace MiraTix.Tests.TorvoVan
                 owner.LockFile(file);
                 Assert.Contains("Username=anna", File.ReadAllText(file + ".lcknfo"));
                 Assert.False(other.UnlockFile(file));
+                Assert.Throws<OpenFileTimeoutException>(() => other.LockFile(file));
+                Assert.Contains("Username=anna", File.ReadAllText(file + ".lcknfo"));
                 using (new FileStream(file + ".lcknfo", FileMode.Open, FileAccess.ReadWrite, FileShare.None))
                 {
                     var watch = System.Diagnostics.Stopwatch.StartNew();
