@@ -20,7 +20,7 @@ namespace TorvoVan
             using (StreamReader sr = new StreamReader(httpRes.GetResponseStream()))
             {
                 string response = sr.ReadToEnd();
-                Regex reg = new Regex("<a href=\".*\">(?<name>.*)</a>");
+                Regex reg = new Regex("<a href=\".*?\">(?<name>.*?)</a>");
 
                 MatchCollection matchList = reg.Matches(response);
 
