@@ -40,7 +40,7 @@ namespace TorvoVan
                     l_Value = (long) l_Value;
                     break;
                 case RoundType.RoundUp:
-                    l_StringValue = l_Value.ToString(CultureInfo.InvariantCulture);
+                    l_StringValue = l_Value.ToString("0.##############", CultureInfo.InvariantCulture);
                     if (l_StringValue.Contains("."))
                     {
                         l_StringValue = l_StringValue.Split(splitter)[0];
@@ -48,7 +48,7 @@ namespace TorvoVan
                         {
                             l_StringValue = "0";
                         }
-                        l_Value = Convert.ToInt64(l_StringValue) + 1;
+                        l_Value = l_Value < 0 ? Convert.ToInt64(l_StringValue) : Convert.ToInt64(l_StringValue) + 1;
                     }
                     else
                     {
@@ -57,7 +57,7 @@ namespace TorvoVan
                     }
                     break;
                 case RoundType.RoundDown:
-                    l_StringValue = l_Value.ToString(CultureInfo.InvariantCulture);
+                    l_StringValue = l_Value.ToString("0.##############", CultureInfo.InvariantCulture);
                     if (l_StringValue.Contains("."))
                     {
                         l_StringValue = l_StringValue.Split(splitter)[0];
