@@ -90,9 +90,9 @@ namespace BrateNia
 
         public static object[] LoadFormBodyFromString(string formBody)
         {
-            // ASCII turns characters above 127 into '?', so the bytes passed to decryption can
-            // differ from the string.
-            byte[] formBytes = Encoding.ASCII.GetBytes(formBody);
+            // ISO-8859-1 maps characters 0–255 one-to-one onto bytes, so the bytes passed to
+            // decryption match the string.
+            byte[] formBytes = Encoding.GetEncoding("ISO8859-1").GetBytes(formBody);
 
             //Need to decrypt if encrypted
             if (formBody.StartsWith("ZALDERENForm File"))
@@ -170,6 +170,15 @@ namespace BrateNia
                     strData = new List<byte>();
                     // Skips past the flag and refills the window with the bytes that follow it.
                     i += pFlag.Length - 1;
+
+                    if (i >= pByteArray.Length)
+                    {
+                        for (int Index = i - pFlag.Length + 1; Index < pByteArray.Length; Index++)
+                        {
+                            strData.Add(pByteArray[Index]);
+                        }
+                        break;
+                    }
 
                     for (int Index = 0; Index < compChars.Length; Index++)
                     {
@@ -253,7 +262,12 @@ namespace BrateNia
                     //Decrement i by compChars.Length and increment by pNewPattern.Length
                     i -= compChars.Length;
                     // Moves i past the replacement text so the new bytes are never matched again.
-                    i += pNewPattern.Length + compChars.Length;
+                    i += pNewPattern.Length + compChars.Length - 1;
+
+                    if (i >= pByteArray.Count)
+                    {
+                        return;
+                    }
 
                     for (int Index = 0; Index < compChars.Length; Index++)
                     {
@@ -264,6 +278,12 @@ namespace BrateNia
                 {
                     ShuffleDown(compChars, pByteArray[i]);
                 }
+            }
+
+            if (ByteArraysEqual(compChars, pCurrentPattern))
+            {
+                pByteArray.RemoveRange(pByteArray.Count - compChars.Length, compChars.Length);
+                pByteArray.AddRange(pNewPattern);
             }
         }
 
@@ -299,10 +319,13 @@ namespace BrateNia
         {
             Image i = null;
 
-            // The stream is closed once the Bitmap is built.
+            // The file stream is closed once the Bitmap is built; the Bitmap keeps an in-memory copy.
             using (FileStream fs = new FileStream(pFilename, FileMode.Open))
             {
-                i = LoadImage(fs);
+                MemoryStream ms = new MemoryStream();
+                fs.CopyTo(ms);
+                ms.Position = 0;
+                i = LoadImage(ms);
             }
 
             return i;
