@@ -243,7 +243,7 @@ namespace MiraTix.DeviceCommunication
         {
             DebugLogger.Logger.Append(string.Empty, @"Get Phone List Completed Fired", ElneVo.LogLevel.DeviceSync);
 
-            // If the call fails, null is returned and the cast still succeeds. parseList then
+            // If the service returns null, the cast still succeeds. parseList then
             // returns null, and the getter replaces it with an empty list.
             string[] ids = (string[])DoServiceCommand(ServiceCommands.GetFilesList);
 
@@ -312,7 +312,15 @@ namespace MiraTix.DeviceCommunication
         {
             // The returned data is not used here. The call makes the service deliver the files
             // into the working directory set during connection.
-            DoServiceCommand(ServiceCommands.GetFiles);
+            try
+            {
+                DoServiceCommand(ServiceCommands.GetFiles);
+            }
+            catch (Exception)
+            {
+                DoStatusFailed();
+                return;
+            }
             updateSyncStatus(Status.Idle);
             // Resets counters and clears the in-progress flag when the fetch has completed.
             DoStatusCompleted();
@@ -715,9 +723,10 @@ namespace MiraTix.DeviceCommunication
             catch (Exception ex)
             {
                 DebugLogger.Logger.Append(string.Empty, ex);
-                // Other failures are logged and reported with the CONNECTED state and the
-                // exception message. The method then returns null.
-                OnServiceConnectionStatusChanged(MobileConnectionState.CONNECTED.ToString(), ex.Message);
+                // Other failures are logged, reported with the NOT_CONNECTED state and the
+                // exception message, and then rethrown.
+                OnServiceConnectionStatusChanged(MobileConnectionState.NOT_CONNECTED.ToString(), ex.Message);
+                throw;
             }
             return null;
         }
