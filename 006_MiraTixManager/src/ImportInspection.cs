@@ -156,7 +156,7 @@ namespace MiraTix.Manager
             {
                 // get the property form name & appendTo address lines to uniquely identify images
                 string appendTo = FileFunctions.GetFileNameOnly(property.LocalPCFilePath ?? string.Empty);
-                if (string.IsNullOrWhiteSpace(appendTo))
+                if (string.IsNullOrWhiteSpace(appendTo) && property.Address != null)
                 {
                     appendTo = AddressType.GetAddressLine1(property.Address.Value);
                 }
