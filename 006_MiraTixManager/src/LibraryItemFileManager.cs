@@ -276,6 +276,7 @@ namespace MiraTix.Manager
             // Files that cannot hold attachments are rebuilt as a ZALDERENAttachmentFile from the
             // current form file, and that new object replaces _fileObject. Anything still holding
             // the old object, such as an Images query built earlier, keeps reading the old one.
+            if (_fileObject == null) { Load(); }
             if (_fileObject.SupportsAttachments()) { return; }
             // Create a new ZALDERENAttachmentFile, converting from the ZALDERENFormFile.
             _fileObject = new ZALDERENAttachmentFile(_fileObject as ZALDERENFormFile);
