@@ -72,12 +72,13 @@ namespace MiraTix.Manager
 
             DisplayName = templateFtl.InspectionType;
             Hash = Security.ComputeSHA1Hash(filePath);
-            // If DisplayName has no space, IndexOf returns -1 and Substring throws.
-            State = DisplayName.Substring(0, DisplayName.IndexOf(' '));
+            // If DisplayName has no space (or is missing), the whole value is used as the state.
+            int spacePos = DisplayName?.IndexOf(' ') ?? -1;
+            State = spacePos == -1 ? DisplayName : DisplayName.Substring(0, spacePos);
         }
 
         /// <summary>
-        /// Splits a "Title vVersion" name into a title and a version. The last 'v' is the split
+        /// Splits a "Title vVersion" name into a title and a version. The last 'v' followed by a digit is the split
         /// point, e.g. "Site Report v1.2" gives "Site Report " and "1.2".
         /// </summary>
         public static string[] GetPartsFromTemplateFileName(string fileName)
@@ -91,13 +92,13 @@ namespace MiraTix.Manager
 
             // [Template Name][ v{Version.ToString()}]
             int versionPos = file.LastIndexOf('v');
-            if (versionPos != -1)
+            if (versionPos != -1 && versionPos + 1 < file.Length && char.IsDigit(file[versionPos + 1]))
             {
                 parts[1] = file.Substring(versionPos + 1).Trim();
             }
             else
             {
-                // With no 'v', the whole name becomes the title and the version stays empty.
+                // With no version suffix, the whole name becomes the title and the version stays empty.
                 versionPos = file.Length;
             }
 
