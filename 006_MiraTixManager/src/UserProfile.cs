@@ -88,8 +88,8 @@ namespace MiraTix.Manager
             }//If it HAS been previously instantiated, but a new user is currently logging in, reinitialise the user details and reload their files
             else if (_UserProfileInstance.Username != user.Username)
             {
-                // ZALDERENSyncAlias and IsAutoCreated are not copied on this path, so they keep
-                // the values of the first user.
+                // ZALDERENSyncAlias and IsAutoCreated are copied on this path too, so they take
+                // the values of the new user.
                 _UserProfileInstance.ExtraPermissions = user.ExtraPermissions;
                 _UserProfileInstance.GroupAssociations = user.GroupAssociations;
                 _UserProfileInstance.LoggedIn = user.LoggedIn;
@@ -97,6 +97,8 @@ namespace MiraTix.Manager
                 _UserProfileInstance.Username = user.Username;
                 _UserProfileInstance.UserID = user.UserID;
                 _UserProfileInstance.UserSettingsPath = user.UserSettingsPath;
+                _UserProfileInstance.ZALDERENSyncAlias = user.ZALDERENSyncAlias;
+                _UserProfileInstance.IsAutoCreated = user.IsAutoCreated;
 
                 _UserProfileInstance.LoadUserSettingsFile();
                 _UserProfileInstance.LoadUserContactsFile();
