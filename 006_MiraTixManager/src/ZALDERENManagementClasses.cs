@@ -218,11 +218,13 @@ namespace MiraTix.Manager
 					aSR.ReadLine();
 					string aEncrypted = aSR.ReadToEnd();
 					aSR.Close();
-                    // A body that already starts with an XML declaration is read as it is;
-                    // anything else is taken as encrypted. ISO8859-1 maps each byte to one char
+                    // A body that already starts with an XML declaration is decoded from its UTF-8
+                    // bytes; anything else is taken as encrypted. ISO8859-1 maps each byte to one char
                     // and back, so GetBytes returns the exact bytes that were in the file.
                     if (!aEncrypted.StartsWith("<?xml", StringComparison.CurrentCultureIgnoreCase))
                         aEncrypted = FileEncryption.Decrypt(aEncoding.GetBytes(aEncrypted));
+                    else
+                        aEncrypted = Encoding.UTF8.GetString(aEncoding.GetBytes(aEncrypted));
 
 					MemoryStream aMS = new MemoryStream();
 					StreamWriter aSWWrite = new StreamWriter(aMS);
@@ -545,7 +547,7 @@ namespace MiraTix.Manager
                 {
                 aStr = aDef.DefaultPropertyTemplateName;
                 if( getExpandable && !aDef.IsExpandable )
-                    aStr = GetExpandableEquivalent( pFormName );
+                    aStr = GetPropertyTemplate( aDef.ExpandableEquivalent, false );
                 }
 
             return aStr;
