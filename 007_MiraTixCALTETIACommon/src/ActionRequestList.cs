@@ -105,9 +105,14 @@ namespace MiraTix.CALTETIA.Common
 
         public int IndexOf(ActionRequest pActionRequest)
         {
-            // Matching is by value. The first action with the same text, due date and flags is
-            // found. Room, item and images are ignored, so of two such actions the earlier one is
-            // returned.
+            // The same instance is found first when it is in the list. Otherwise matching is by
+            // value. The first action with the same text, due date and flags is found. Room, item
+            // and images are ignored, so of two such actions the earlier one is returned.
+            int l_Index = ActionRequests.FindIndex(delegate(ActionRequest arItem) { return Object.ReferenceEquals(arItem, pActionRequest); });
+            if (l_Index > -1)
+            {
+                return l_Index;
+            }
             return ActionRequests.FindIndex(delegate(ActionRequest arItem) { return ((arItem.Action == pActionRequest.Action) && (arItem.DueDate == pActionRequest.DueDate) && (arItem.NewAction == pActionRequest.NewAction) && (arItem.Resolved == pActionRequest.Resolved)); });
         }
     }
