@@ -104,6 +104,11 @@ namespace MiraTix.CALTETIA.Common
             FileLine += ItemName;
             FileLine += "|";
 
+            if (_AllAreas)
+            {
+                return FileLine + ALL;
+            }
+
             for (int i = 0; i < AssociatedAreaTypes.Count; i++)
             {
                 if(i != 0)
