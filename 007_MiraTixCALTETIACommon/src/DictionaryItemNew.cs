@@ -212,6 +212,14 @@ namespace MiraTix.CALTETIA.Common
             FileLine += Name;
             // The separator is always written, even when Plural equals the name.
             FileLine += SPLITCHAR + Plural;
+            if (UserDeleted)
+            {
+                FileLine += USER_DELETE_FLAG;
+            }
+            else if (UserModified)
+            {
+                FileLine += USER_MODIFY_FLAG + ">";
+            }
 
             if (AssociatedAreaItems.Count > 0)
             {
