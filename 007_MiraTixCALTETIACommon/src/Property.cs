@@ -344,25 +344,25 @@ namespace MiraTix.CALTETIA.Common
 
         /// <summary>
         /// This counts the existing lessor requests across all rooms and items. Because the test is
-        /// &lt;=, 20 existing requests still returns true, so one more would make 21. Null item
+        /// &lt;, 20 existing requests returns false, so the total cannot pass 20. Null item
         /// lists or a null Rooms list will throw.
         /// </summary>
         public bool CanAddLessorActionRequest()
         {
             int lActionRequests = Rooms.SelectMany(rRoom => rRoom.Items, (rRoom, irItem) => new { Rm = rRoom, Itm = irItem }).Where(w => w.Itm.LessorActions != null && w.Itm.LessorActions.HasActions).Select(w => w.Itm.LessorActions.ActionRequests.Count).Sum();
-            return lActionRequests <= MAX_NO_OF_ACTION_REQUEST_ENTRIES;
+            return lActionRequests < MAX_NO_OF_ACTION_REQUEST_ENTRIES;
         }
 
         public bool CanAddTenantActionRequest()
         {
             int lActionRequests = Rooms.SelectMany(rRoom => rRoom.Items, (rRoom, irItem) => new { Rm = rRoom, Itm = irItem }).Where(w => w.Itm.TenantActions != null && w.Itm.TenantActions.HasActions).Select(w => w.Itm.TenantActions.ActionRequests.Count).Sum();
-            return lActionRequests <= MAX_NO_OF_ACTION_REQUEST_ENTRIES;
+            return lActionRequests < MAX_NO_OF_ACTION_REQUEST_ENTRIES;
         }
 
         public bool CanAddAgentActionRequest()
         {
             int lActionRequests = Rooms.SelectMany(rRoom => rRoom.Items, (rRoom, irItem) => new { Rm = rRoom, Itm = irItem }).Where(w => w.Itm.AgentActions != null && w.Itm.AgentActions.HasActions).Select(w => w.Itm.AgentActions.ActionRequests.Count).Sum();
-            return lActionRequests <= MAX_NO_OF_ACTION_REQUEST_ENTRIES;
+            return lActionRequests < MAX_NO_OF_ACTION_REQUEST_ENTRIES;
         }
 
 
