@@ -75,7 +75,7 @@ namespace MiraTix.CALTETIA.Common
         /// <returns></returns>
         public string getNextInput(string currentInput)
         {
-            if (!isComment())
+            if (!isComment() && _inputCollection.Count > 0)
             {
                 int currIndex = 0;
                 for (int i = 0; i < _inputCollection.Count; i++)
