@@ -48,7 +48,7 @@ namespace ElbeNor.Controls
                 return;
 
             // Only the file-name preset gets a tooltip listing the forbidden characters.
-            if (e.NewValue.ToString() != File)
+            if (e.NewValue?.ToString() != File)
                 return;
             txt._toolTip = new ToolTip { StaysOpen = false, Content = "The text can't contain any of the following characters\n\t\\/:*?\"<>|" };
             txt.ToolTip = txt._toolTip;
