@@ -22,18 +22,26 @@ namespace ElbeNor.Utils
         private Queue<ITask> _taskQueue;
 
         /// <summary>
+        /// Guards _taskQueue and _previousTask.
+        /// </summary>
+        private readonly object _queueLock = new object();
+
+        /// <summary>
         /// Adds the specified task to the waiting queue.
         /// </summary>
         /// <param name="task">The task to queue.</param>
         public void QueueTask(ITask task)
         {
-            if (_taskQueue == null)
-                _taskQueue = new Queue<ITask>();
+            lock (_queueLock)
+            {
+                if (_taskQueue == null)
+                    _taskQueue = new Queue<ITask>();
 
-            _taskQueue.Enqueue(task);
-            // While a task is in flight, doWork picks up the new one after that task finishes.
-            if (_previousTask == null)
-                runTask();
+                _taskQueue.Enqueue(task);
+                // While a task is in flight, doWork picks up the new one after that task finishes.
+                if (_previousTask == null)
+                    runTask();
+            }
         }
 
         /// <summary>
@@ -72,7 +80,8 @@ namespace ElbeNor.Utils
             task.RunTask();
 
             // after task is completed, recurse back into this method
-            runTask();
+            lock (_queueLock)
+                runTask();
         }
     }
 
