@@ -131,10 +131,11 @@ public sealed class SyncManager : IDisposable, ITcpConnectionListener {
             });
             if ((ConnectedClient == null) || ConnectedClient.ClientIdentifier == nClient.ClientIdentifier) {
                 SetConnectedClient(null);
-            }
 
-            if (ConnectedDevices.Count > 0) {
-                SetConnectedClient(ConnectedDevices[0]);
+                var nextClient = ConnectedDevices.FirstOrDefault(d => !d.ClientIdentifier.Equals(client.ClientIdentifier));
+                if (nextClient != null) {
+                    SetConnectedClient(nextClient);
+                }
             }
         }
     }
