@@ -120,6 +120,8 @@ namespace MiraTix.Tests.Desktop
                     // While it is being sent, a second send and a removal are queued at once: each
                     // runs and completes on the device's answers.
                     sync.AddTask(new ElbeNor.Model.Task(RemoteFile.Tasks.SendToDevice, new[] { second }));
+                    // A send of a file the device already holds sends nothing and completes too.
+                    sync.AddTask(new ElbeNor.Model.Task(RemoteFile.Tasks.SendToDevice, new[] { new RemoteFile { Name = "smith.adli", FilePath = pc.File("smith.adli", "<Property />"), ExistsOnRemote = true } }));
                     sync.AddTask(new ElbeNor.Model.Task(RemoteFile.Tasks.DeleteRemoteFile, new[] { held }));
                     Assert.True(LoopbackServer.WaitFor(() => sent.Task == RemoteFile.Tasks.SentToDevice && second.Task == RemoteFile.Tasks.SentToDevice
                         && held.Task == RemoteFile.Tasks.RemoteFileRemoved && tasks.CurrentTask == null, 30000),

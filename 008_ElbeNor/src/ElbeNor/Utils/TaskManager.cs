@@ -97,10 +97,12 @@ namespace ElbeNor.Utils
                 }
             }
 
-            // Files already on the device are not sent. This method never completes the task; only
-            // NotifyCurrentTaskWithStatus does that.
+            // Files already on the device are not sent. When nothing is sent the task completes at
+            // once; otherwise only NotifyCurrentTaskWithStatus completes it.
             if (d.Count > 0)
                 ConnectedClient?.SendFiles(d.ToArray());
+            else
+                CurrentTaskCompleted(true);
         }
 
         void ProcessRetrieveFromDevice(IEnumerable<Model.RemoteFile> tasks)
