@@ -416,7 +416,7 @@ namespace ElbeNor.Utils
                     ignoreHasChanged = true;
                     ZALDERENFormFile.MakeZALDERENFormFile(inspection.LocalFormPath, CurrentUser.LocalSettings.GetFormTitle(inspection.ReportType));
 
-                    libItem = ToLibraryItem(inspection.LocalPCFilePath, inspection);
+                    libItem = ToLibraryItem(inspection.LocalPCFilePath, inspection, photosFolder);
                 }
 
                 bool hasValidLicense = Library.HasValidLicense(CurrentUser, libItem);
@@ -591,13 +591,13 @@ namespace ElbeNor.Utils
 
                 try
                 {
-                    // If the move fails, the error is only logged, and the delete below still
-                    // removes the loose file.
+                    // If the move fails, the error is logged and the loose file is kept in place.
                     fileInfo.MoveTo(Path.Combine(moveToPath, fileInfo.Name));
                 }
                 catch (Exception exc)
                 {
                     DebugLogger.Logger.Append(exc);
+                    continue;
                 }
 
                 if (File.Exists(file))
