@@ -24,7 +24,7 @@ namespace ElbeNor.ViewModel
     {
         ZALDERENDictionaryManager _zalderenDictionaryManager;
 
-        bool _isLoading;
+        volatile bool _isLoading;
 
     //##### PROPERTIES #####//
 
@@ -79,6 +79,7 @@ namespace ElbeNor.ViewModel
 
         private void LoadWordsAsync()
         {
+            this._isLoading = true;
             ThreadPool.QueueUserWorkItem(LoadWords);
         }
 
@@ -186,6 +187,12 @@ namespace ElbeNor.ViewModel
             if (string.IsNullOrWhiteSpace(word.Name))
                 this.Words.Remove(word);
 
+            if (string.IsNullOrWhiteSpace(newName))
+            {
+                this.RemoveWord(word);
+                return -1;
+            }
+
             if (findWord(newName) != null)
                 return -1; // nothing changed, it's already present in the dictionary
 
@@ -219,9 +226,11 @@ namespace ElbeNor.ViewModel
 
         public void CleanUp()
         {
-            // Saves before dropping the manager. Any call after this finds a null manager and
-            // Words.
+            // Saves before dropping the manager. Unless a load is still running, any call after
+            // this finds a null manager and Words.
             this.Save();
+            if (this._isLoading)
+                return;
             this.Words = null;
             this._zalderenDictionaryManager = null;
         }
