@@ -839,6 +839,7 @@ namespace ElbeNor.ViewModel
 			}
 
 			MobilePropertyType reportType = MobilePropertyType.Default;
+			MobilePropertyType listType = reportType;
 
 			bool doForNextInspection = false;
 			List<LibraryItem> libraryItems = new List<LibraryItem>();
@@ -897,12 +898,18 @@ namespace ElbeNor.ViewModel
 					file.SaveStartCommentsToEnd();
 				}
 
+				if (libraryItems.Any() && listType != reportType)
+				{
+					DownloadLibraryItems(libraryItems, listType);
+					libraryItems = new List<LibraryItem>();
+				}
+				listType = reportType;
 				libraryItems.Add(file);
 			}
 
 			if (libraryItems.Any())
 			{
-				DownloadLibraryItems(libraryItems, reportType);
+				DownloadLibraryItems(libraryItems, listType);
 			}
 		}
 
