@@ -240,7 +240,7 @@ namespace ElbeNor.ViewModel
 			if (Users.Any(u => u.Mode == LiteUser.UserEditMode.New))
 				return;
 
-			var user = new LiteUser {Mode=LiteUser.UserEditMode.New, Password="password"};
+			var user = new LiteUser {Mode=LiteUser.UserEditMode.New, Password=string.Empty};
 
 			Users.Add(user);
 			this.SelectedUser = user;
@@ -326,6 +326,16 @@ namespace ElbeNor.ViewModel
 		public bool ValidateUser()
 		{
 			if (this.SelectedUser == null || string.IsNullOrWhiteSpace(this.SelectedUser.Username))
+			{
+				this.IsSaveEnabled = false;
+				return false;
+			}
+
+			// A new user needs a password. The confirmation must match it for a new user, or
+			// whenever one has been entered.
+			bool isNew = this.SelectedUser.Mode == LiteUser.UserEditMode.New;
+			if ((isNew && string.IsNullOrEmpty(this.SelectedUser.Password))
+				|| ((isNew || !string.IsNullOrEmpty(this.ConfirmPassword)) && this.ConfirmPassword != this.SelectedUser.Password))
 			{
 				this.IsSaveEnabled = false;
 				return false;
