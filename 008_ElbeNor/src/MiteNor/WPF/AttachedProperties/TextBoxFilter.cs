@@ -65,7 +65,7 @@ namespace MiteNor.WPF.AttachedProperties
          // changes.
          textBox.PreviewTextInput -= PreviewTextInput;
          // Only the File pattern creates the tooltip and a timer that closes it after two seconds.
-         if (e.NewValue.ToString() == File)
+         if ((e.NewValue as string) == File)
          {
             _ToolTip = new ToolTip() { Content = "The text can't contain any of the following characters\n\t\\/:*?\"<>|" };
             _timer = new DispatcherTimer(DispatcherPriority.Normal, textBox.Dispatcher);
@@ -111,6 +111,19 @@ namespace MiteNor.WPF.AttachedProperties
          }
       }
 
+      private static Regex RegExFor(DependencyObject dp)
+      {
+         string inputType = GetInputType(dp);
+         if (string.IsNullOrWhiteSpace(inputType)) return null;
+         switch (inputType.ToLower())
+         {
+            case "numbers": return new Regex(TextBoxFilter.Numbers);
+            case "letters": return new Regex(TextBoxFilter.Letters);
+            case "file": return new Regex(TextBoxFilter.File);
+            default: return null;
+         }
+      }
+
       private static void PreviewTextInput(object sender, TextCompositionEventArgs e)
       {
 
@@ -120,7 +133,8 @@ namespace MiteNor.WPF.AttachedProperties
          string regex = GetFilter(textBox);
 
          if (string.IsNullOrWhiteSpace(regex)) return;
-         if (_RegEx == null)
+         Regex boxRegEx = RegExFor(textBox);
+         if (boxRegEx == null)
          {
             // Here Filter is a list of banned characters: with Filter "abc", typing "b" is
             // refused.
@@ -130,7 +144,7 @@ namespace MiteNor.WPF.AttachedProperties
          else
          {
             // Each input chunk is matched on its own: Numbers accepts "7" but refuses "x".
-            if (!_RegEx.IsMatch(e.Text))
+            if (!boxRegEx.IsMatch(e.Text))
                e.Handled = true;
          }
 
