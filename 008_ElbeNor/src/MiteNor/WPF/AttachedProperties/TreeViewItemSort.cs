@@ -19,9 +19,9 @@ namespace MiteNor.WPF.AttachedProperties
                       if (view == null) return;
 
                       // Existing sort descriptions are always cleared. An ascending sort is added
-                      // only when the previous value was null and the new one is not.
+                      // whenever the new value is not null.
                       view.SortDescriptions.Clear();
-                      if (e.OldValue == null && e.NewValue != null)
+                      if (e.NewValue != null)
                          view.SortDescriptions.Add(new SortDescription(e.NewValue.ToString(), ListSortDirection.Ascending));
                    }));
 
