@@ -159,8 +159,9 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer.Data
             var viewModel = targetObject.DataContext as ExplorerWindowViewModel;
 
             var targetItem = dropInfo.TargetItem as DirInfo;
-            // A drop onto a file goes to the current directory.
-            if (targetItem == null || targetItem.DirType == DirObjectType.File)
+            // A drop onto a file other than an .exe goes to the current directory.
+            if (targetItem == null || (targetItem.DirType == DirObjectType.File &&
+                string.Compare(targetItem.Ext, ".exe", StringComparison.CurrentCultureIgnoreCase) != 0))
             {
                 targetItem = viewModel.CurrentDirectory;
             }
@@ -263,7 +264,8 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer.Data
                 }
 
                 // Prefix test: dragging "C:\a" onto "C:\a" or "C:\a\b" is rejected.
-                if (targetPath.StartsWith(path, StringComparison.CurrentCultureIgnoreCase))
+                if (targetPath.Equals(path, StringComparison.CurrentCultureIgnoreCase) ||
+                    targetPath.StartsWith(path.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.CurrentCultureIgnoreCase))
                 {
                     return DropType.Invalid;
                 }
