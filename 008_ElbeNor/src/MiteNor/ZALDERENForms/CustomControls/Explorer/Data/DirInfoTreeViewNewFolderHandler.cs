@@ -31,7 +31,10 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer.Data
 
             // Both nodes are expanded so the new folder can appear in the tree before it is
             // edited.
-            currentDir.IsExpanded = true;
+            if (currentDir != null)
+            {
+                currentDir.IsExpanded = true;
+            }
             if (currentDir != parentDir)
             {
                 parentDir.IsExpanded = true;
@@ -39,9 +42,9 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer.Data
 
             DeferredAction.Create(() =>
             {
-                // Only the current directory's children are searched, so a folder made under
-                // another node is not put into edit.
-                var newDirInfo = (objectInfo.Visual.DataContext as ExplorerWindowViewModel).CurrentDirectory.Children.FirstOrDefault(x => x.Path.Equals(nPath));
+                // Only the current directory's children (or the parent's when there is no current
+                // directory) are searched, so a folder made under another node is not put into edit.
+                var newDirInfo = ((objectInfo.Visual.DataContext as ExplorerWindowViewModel).CurrentDirectory ?? parentDir).Children.FirstOrDefault(x => x.Path.Equals(nPath));
                 if (newDirInfo != null)
                 {
                     var edit = objectInfo.EditingItems;
