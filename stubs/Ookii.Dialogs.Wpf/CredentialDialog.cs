@@ -33,6 +33,12 @@ namespace Ookii.Dialogs.Wpf
             lock (Store) return Store.TryGetValue(target, out NetworkCredential credential) ? credential : null;
         }
 
+        /// <summary>Keeps the credentials entered under Target for this run.</summary>
+        public void ConfirmCredentials(bool confirm)
+        {
+            if (confirm) StoreCredential(Target, Credentials);
+        }
+
         public bool ShowDialog()
         {
             var user = new TextBox();

@@ -367,10 +367,11 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer
                     dialog.Content = string.Format("Enter your password to connect to: {0}", dialog.Target);
                     if (!dialog.ShowDialog()) return;
 
-                    // The credential is always stored under "[AllServers]", and is stored under
-                    // the target as well only when the user ticks save.
-                    CredentialDialog.StoreCredential("[AllServers]", dialog.Credentials);
+                    // The credential is stored under "[AllServers]" and under the target only
+                    // when the user ticks save; otherwise it is kept for this run under the target.
+                    if (dialog.IsSaveChecked) CredentialDialog.StoreCredential("[AllServers]", dialog.Credentials);
                     if (dialog.IsSaveChecked) CredentialDialog.StoreCredential(dialog.Target, dialog.Credentials);
+                    else dialog.ConfirmCredentials(true);
                     // IsLoaded is cleared so LoadChildren does not return early on it when
                     // retrying.
                     this.IsLoaded = false;
@@ -441,8 +442,8 @@ namespace MiteNor.ZALDERENForms.CustomControls.Explorer
                 CancelEdit();
                 return;
             }
-            // The snapshot is what CancelEdit and Rename restore from. Size is not copied into it.
-            _cachedObject = new DirInfo { DateModified = DateModified, DirType = DirType, Ext = Ext, Path = Path, Name = Name };
+            // The snapshot is what CancelEdit and Rename restore from.
+            _cachedObject = new DirInfo { DateModified = DateModified, DirType = DirType, Ext = Ext, Path = Path, Name = Name, Size = Size };
             IsInEditMode = true;
         }
         public void CancelEdit()
