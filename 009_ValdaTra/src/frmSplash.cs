@@ -254,6 +254,9 @@ namespace ValdaTra
 
             LoadPermissionManager();
 
+            if (m_PermissionManager == null)
+                return;
+
             if (m_PermissionManager.FirstInstantiation)
             {
                 RequestAdminDir();
@@ -307,7 +310,18 @@ namespace ValdaTra
                 userName = cboUser.Text;
 
             int nUserId = m_PermissionManager.FindUser(userName);
+            if (nUserId == -1)
+            {
+                MessageBox.Show("The user name entered was not found.", "Login");
+                return;
+            }
             User loginUser = m_PermissionManager.GetUser(nUserId);
+
+            if (pnlLogin.Visible && !userName.Equals(Environment.UserName, StringComparison.CurrentCultureIgnoreCase) && (loginUser.Password ?? string.Empty) != txtPassword.Text)
+            {
+                MessageBox.Show("The password entered is incorrect.", "Login");
+                return;
+            }
 
             if (copySelectedUserToEnvironmentUser)
             {
@@ -449,6 +463,9 @@ namespace ValdaTra
             m_BusyForm = null;
 
             LoadPermissionManager();
+
+            if (m_PermissionManager == null)
+                return;
 
             PermissionUtils.SetupMiraTixDefaultPermissions(m_PermissionManager.AvailablePermissions);
 
