@@ -13,6 +13,8 @@ namespace ElneVo
     {
         private static readonly Object syncRoot = new Object();
 
+        private static readonly Object fileLock = new Object();
+
         private static volatile DebugLogger _DebugLoggerInstance;
 
         private DebugLogger(string loggingProgram, string logDirectory, LogLevel logLevel)
@@ -90,7 +92,7 @@ namespace ElneVo
             if (LogLevel >= level)
             {
                 // Each message gets its own thread, so lines from close calls can reach the file
-                // out of order, and concurrent writes to the same file may fail.
+                // out of order; writes to the file are serialized.
                 Thread thread = new Thread(new ParameterizedThreadStart(writeLogAsync));
                 thread.Start(new Object[] { LoggingProgramName, message });
             }
@@ -105,22 +107,25 @@ namespace ElneVo
                 arrparam[0] = LoggingProgram;
             try
             {
-                if (!Directory.Exists(LogDirectory))
-                    Directory.CreateDirectory(LogDirectory);
-                DateTime dtNow = DateTime.Now;
-                // One file per local calendar day, named like 07-03-2024.log.
-                string path = Path.Combine(LogDirectory, dtNow.ToString("dd-MM-yyyy") + ".log");
+                lock (fileLock)
+                {
+                    if (!Directory.Exists(LogDirectory))
+                        Directory.CreateDirectory(LogDirectory);
+                    DateTime dtNow = DateTime.Now;
+                    // One file per local calendar day, named like 07-03-2024.log.
+                    string path = Path.Combine(LogDirectory, dtNow.ToString("dd-MM-yyyy") + ".log");
 
-                if (!File.Exists(path))
-                    File.Create(path).Close();
+                    if (!File.Exists(path))
+                        File.Create(path).Close();
 
-                StreamWriter writer;
-                writer = File.AppendText(path);
-                // "hh" is the 12-hour clock with no AM/PM marker, so morning and evening times
-                // look identical.
-                writer.WriteLine(dtNow.ToString("hh:mm:ss") + string.Format("|Log From {0}:", arrparam[0]) + arrparam[1].ToString());
-                writer.Flush();
-                writer.Close();
+                    StreamWriter writer;
+                    writer = File.AppendText(path);
+                    // "hh" is the 12-hour clock with no AM/PM marker, so morning and evening times
+                    // look identical.
+                    writer.WriteLine(dtNow.ToString("hh:mm:ss") + string.Format("|Log From {0}:", arrparam[0]) + arrparam[1].ToString());
+                    writer.Flush();
+                    writer.Close();
+                }
             }
             catch(Exception ex)
             {
