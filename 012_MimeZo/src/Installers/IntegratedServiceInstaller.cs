@@ -155,7 +155,7 @@ namespace MimeZo.Installers
             // without waiting for it to finish.
             System.Diagnostics.Process exeFile = new System.Diagnostics.Process()
             {
-                StartInfo = { FileName = "C:\\Windows\\Microsoft.NET\\Framework\\v4.0.30319\\InstallUtil.exe", Arguments = batFilePath }
+                StartInfo = { FileName = "C:\\Windows\\Microsoft.NET\\Framework\\v4.0.30319\\InstallUtil.exe", Arguments = "\"" + batFilePath + "\"" }
             };
             exeFile.Exited += new EventHandler(proc_Exited);
             exeFile.Start();
