@@ -248,6 +248,7 @@ namespace ZALDERENSync
         private const string defaultString = "Default";
 
         private static volatile Dictionary<string, ClientObject> userlist = new Dictionary<string, ClientObject>();
+        private static readonly object userlistLock = new object();
 
         #endregion
 
@@ -269,8 +270,10 @@ namespace ZALDERENSync
         #region Methods
 
         private void co_Destory(string uid) {
-            if (userlist.ContainsKey(uid)) {
-                userlist.Remove(uid);
+            lock (userlistLock) {
+                if (userlist.ContainsKey(uid)) {
+                    userlist.Remove(uid);
+                }
             }
         }
 
@@ -300,9 +303,15 @@ namespace ZALDERENSync
             // Authenticate the username against the list of validated usernames.
             if (string.IsNullOrWhiteSpace(idn)) { return ConnectionStatus.NoMatchingUsername; }
             idn = idn.ToLower();
-            if (userlist.ContainsKey(idn) || string.Equals(idn, defaultString, StringComparison.CurrentCultureIgnoreCase)) {
+            bool known;
+            lock (userlistLock) { known = userlist.ContainsKey(idn); }
+            if (known || string.Equals(idn, defaultString, StringComparison.CurrentCultureIgnoreCase)) {
                 // exists, continuing
                 ClientObject co = getUser(idn);
+                if (co == null) {
+                    DebugLogger.Logger.Append(TITLE, string.Format("at Auth {0}: NoUserName", idn), LogLevel.Standard);
+                    return ConnectionStatus.NoMatchingUsername;
+                }
                 if (co.IsSynced) {
                     DebugLogger.Logger.Append(TITLE, string.Format("at Auth {0}: UsernameinUse", idn), LogLevel.Standard);
                     return ConnectionStatus.UsernameInUse;
@@ -331,15 +340,17 @@ namespace ZALDERENSync
             if (string.IsNullOrWhiteSpace(idn)) { return 0; }
             ClientObject co = null;
             idn = idn.ToLower();
-            if (userlist.ContainsKey(idn)) {
-                co = getUser(idn);
-                co.callback = OperationContext.Current.GetCallbackChannel<ICallbackInterface>();
-                co.status = Status.Idle;
-                DebugLogger.Logger.Append(TITLE, "Connected to service (Name Existed)", LogLevel.Minimal);
-                return 1;
+            lock (userlistLock) {
+                if (userlist.ContainsKey(idn)) {
+                    co = getUser(idn);
+                    co.callback = OperationContext.Current.GetCallbackChannel<ICallbackInterface>();
+                    co.status = Status.Idle;
+                    DebugLogger.Logger.Append(TITLE, "Connected to service (Name Existed)", LogLevel.Minimal);
+                    return 1;
+                }
+                co = new ClientObject(idn, OperationContext.Current.GetCallbackChannel<ICallbackInterface>());
+                userlist.Add(idn, co);
             }
-            co = new ClientObject(idn, OperationContext.Current.GetCallbackChannel<ICallbackInterface>());
-            userlist.Add(idn, co);
             co.Destory += new ClientObject.DestroryHandler(co_Destory);
             DebugLogger.Logger.Append(TITLE, "Connected to service", LogLevel.Minimal);
             return 0;
@@ -352,9 +363,10 @@ namespace ZALDERENSync
         /// <param name="list">String array of file paths to pass to the system. These file
         /// paths will be full paths and assume passing on the same machine (i.e., doesn't assume that
         /// the file exists on the other device).</param>
-        /// <returns>Always 1</returns>
+        /// <returns>1 on success, 0 if the user is unknown</returns>
         public int giveFilelist(string idn, string[] list) {
             ClientObject co = getUser(idn);
+            if (co == null) { return 0; }
             if (co.filelist != null && co.filelist.Length > 1) {
                 Array.Clear(co.filelist, 0, co.filelist.Length - 1);
                 DebugLogger.Logger.Append(TITLE, string.Format("at giveFilelist {0}: Filelist cleared", idn), LogLevel.Minimal);
@@ -372,6 +384,7 @@ namespace ZALDERENSync
         /// <returns>Empty file container</returns>
         public userfile getFiles(string idn) {
             ClientObject co = getUser(idn);
+            if (co == null) { return new userfile(); }
             userfile u;
             int total = co.stackcount();
             DebugLogger.Logger.Append(TITLE, string.Format("at getFiles {0}: {1} files to get", idn, total.ToString()), LogLevel.Minimal);
@@ -462,8 +475,10 @@ namespace ZALDERENSync
             if (string.IsNullOrWhiteSpace(idn)) { return null; }
             string id = idn.ToLower();
             ClientObject co = null;
-            if (string.Equals(defaultString, id, StringComparison.CurrentCultureIgnoreCase)) { co = userlist.First().Value; }  //  grab first object
-            if (userlist.ContainsKey(id)) { co = userlist[id]; }                        // grab desired object
+            lock (userlistLock) {
+                if (string.Equals(defaultString, id, StringComparison.CurrentCultureIgnoreCase)) { co = userlist.FirstOrDefault().Value; }  //  grab first object
+                if (userlist.ContainsKey(id)) { co = userlist[id]; }                        // grab desired object
+            }
             if (co == null) { return null; }                                            // return, don't bother logging the time.
             co.LogTime();
             return co;
