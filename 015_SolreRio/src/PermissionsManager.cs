@@ -359,6 +359,7 @@ namespace SolreRio
 				if (_tempUser.UserID == pUserID)
 				{
 					m_Users.CurrentUsers.RemoveAt(_RemoveIndex);
+					SaveUsers();
 					break;
 				}
 			}
