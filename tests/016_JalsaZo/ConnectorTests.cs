@@ -86,6 +86,26 @@ namespace MiraTix.Tests.JalsaZo
         }
 
         [Fact]
+        public void TcpSocketListensAgainAfterItsPortWasBusy()
+        {
+            int port = LoopbackServer.FreePort();
+            var busy = new System.Net.Sockets.TcpListener(IPAddress.Any, port);
+            busy.Start();
+            var socket = new global::JalsaZo.NonBlockingSockets.NonBlockingTCPSocket(new NoLog(), "socket");
+            string errors = string.Empty;
+            Assert.False(socket.ReceiveConnection(new IPEndPoint(IPAddress.Any, port), 1000, ref errors));
+            busy.Stop();
+            using (var client = new System.Net.Sockets.TcpClient())
+            {
+                var connect = new Thread(() => { Thread.Sleep(300); client.Connect(IPAddress.Loopback, port); });
+                connect.Start();
+                Assert.True(socket.ReceiveConnection(new IPEndPoint(IPAddress.Any, port), 5000, ref errors), errors);
+                connect.Join();
+                socket.Disconnect();
+            }
+        }
+
+        [Fact]
         public void UdpDiscoveryFindsTheServerWithARealCipher()
         {
             int serverPort = LoopbackServer.FreePort();

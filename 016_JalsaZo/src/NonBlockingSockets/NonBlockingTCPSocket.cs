@@ -297,6 +297,11 @@ namespace JalsaZo.NonBlockingSockets
 					}
 					pErrors = pErrors + exc.Message;
 					Log("ERROR THROWN: " + exc.Message);
+					if(this.m_CurrentState == CurrentState.Connecting)
+					{
+						this.m_ShowMessages = false;
+						this.InternalDisconnect();
+					}
 				}
 				finally
 				{
@@ -337,7 +342,7 @@ namespace JalsaZo.NonBlockingSockets
 						pErrors = pErrors + "Socket has been closed.";
 					}
 
-					// A timeout alone triggers cleanup. The InternalDisconnect call moves the
+					// A timeout triggers cleanup here, as an error does above. InternalDisconnect moves the
 					// state from Connecting to Disconnected quietly, because m_ShowMessages is
 					// cleared first.
 					if(l_StartTime.AddMilliseconds((double)pTimeout) < System.DateTime.Now)
@@ -433,6 +438,11 @@ namespace JalsaZo.NonBlockingSockets
 					}
 					pErrors = pErrors + exc.Message;
 					Log("ERROR THROWN: " + exc.Message);
+					if(this.m_CurrentState == CurrentState.Connecting)
+					{
+						this.m_ShowMessages = false;
+						this.InternalDisconnect();
+					}
 				}
 				if(this.m_CurrentState != CurrentState.Connected)
 				{
@@ -881,11 +891,11 @@ namespace JalsaZo.NonBlockingSockets
 				// concurrently, so we need to make sure that we can either make sure the send thread
 				// is running or, I could dump it....
 
-				while(DataReadyToSend)
+				while(DataReadyToSend && m_CurrentState == CurrentState.Connected)
 				{
 					// If the connection leaves Connected, the loop stops waiting. InitialiseSend
-					// then reports "not connected" and leaves the data queued, while the outer
-					// loop keeps running while DataReadyToSend is true.
+					// then reports "not connected" and leaves the data queued, and the outer
+					// loop ends.
 					while(m_SendRunning && m_CurrentState == CurrentState.Connected) 
 					{
 						Thread.Sleep(MIN_PIPE_SIZE);
