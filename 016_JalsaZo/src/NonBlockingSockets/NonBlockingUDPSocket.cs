@@ -173,7 +173,7 @@ namespace JalsaZo.NonBlockingSockets {
         /// </summary>
         private void StartRecieve() {
             
-            byte[] lReceiveBuffer = new byte[256];
+            byte[] lReceiveBuffer = new byte[65535];
             EndPoint lRemoteEndPoint = new IPEndPoint(IPAddress.Broadcast, 0);
             ReceivedDataParams lParams = new ReceivedDataParams(m_Socket, lReceiveBuffer);
             //Receive data
