@@ -187,8 +187,9 @@ namespace JalsaZo
         {
             // A null m_Data starts a new packet, and the type and length are decoded from the
             // front of pPacket. A non-null m_Data continues a packet, and every incoming byte
-            // counts as data until m_DataLength is reached. An undecodable or unassigned reserved
-            // type ID throws FormatException from the definition constructor.
+            // counts as data until m_DataLength is reached. A type ID that cannot be decoded yet
+            // consumes nothing and waits for more bytes. An unassigned reserved type ID throws
+            // FormatException from the definition constructor.
             bool containsAtLeastOnePacket = false;
 
             // Ensure the packet received contains at least one instance of the current packet type
@@ -200,7 +201,13 @@ namespace JalsaZo
                 if ( m_Data == null )
                 {
                     // Create the packet type
-                    m_PacketType = new PacketHeaderDefinition( PacketHeaderDefinition.GetPacketTypeID( pPacket, ref packetStart ), UNKNOWN_PACKET_TYPE );
+                    int packetTypeID = PacketHeaderDefinition.GetPacketTypeID( pPacket, ref packetStart );
+                    if ( packetTypeID == -1 )
+                    {
+                        // The type ID bytes have not all arrived, leave pPacket as it was
+                        return ( false );
+                    }
+                    m_PacketType = new PacketHeaderDefinition( packetTypeID, UNKNOWN_PACKET_TYPE );
 
                     // Reset the waiting length
                     pWaitingLength = -1;
