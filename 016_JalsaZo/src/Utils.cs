@@ -175,6 +175,16 @@ namespace JalsaZo
                     returnSplit.Add( bSplitArray );
                     bSplitArray = new List<byte>();
 
+                    if ( i + pFlag.Length > pByteArray.Length )
+                    {
+                        for ( int j = i; j < pByteArray.Length; j++ )
+                        {
+                            bSplitArray.Add( pByteArray[j] );
+                        }
+                        returnSplit.Add( bSplitArray );
+                        return ( returnSplit );
+                    }
+
                     i += pFlag.Length - 1;
                     for ( int j = 0; j < bStick.Length; j++ )
                     {
@@ -252,7 +262,7 @@ namespace JalsaZo
                     bStick[i] = pByteArray[i];
                 }
 
-                for ( int i = pCurrentPattern.Length; i < pByteArray.Count; i++ )
+                for ( int i = pCurrentPattern.Length; i <= pByteArray.Count; i++ )
                 {
                     if ( ByteArraysEqual( bStick, pCurrentPattern ) )
                     {
@@ -273,14 +283,19 @@ namespace JalsaZo
                         // The scan resumes beyond the inserted bytes, so replacement bytes are
                         // never matched again.
                         i -= bStick.Length;
-                        i += pNewPattern.Length + bStick.Length;
+                        i += pNewPattern.Length + bStick.Length - 1;
+
+                        if ( i >= pByteArray.Count )
+                        {
+                            break;
+                        }
 
                         for ( int j = 0; j < bStick.Length; j++ )
                         {
                             bStick[j] = pByteArray[i - bStick.Length + j + 1];
                         }
                     }
-                    else
+                    else if ( i < pByteArray.Count )
                     {
                         ShuffleDown( bStick, pByteArray[i] );
                     }
