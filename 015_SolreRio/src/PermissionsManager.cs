@@ -87,7 +87,7 @@ namespace SolreRio
 				using (System.IO.FileStream _FileStream = new System.IO.FileStream(gPermissionsFilePath, System.IO.FileMode.Open))
 				{
 					_bFile = new Byte[_FileStream.Length];
-					_FileStream.Read(_bFile, 0, (int)_bFile.Length);
+					_FileStream.Read(_bFile, 0, _bFile.Length);
 					_FileStream.Close();
 				}
 
@@ -181,7 +181,7 @@ namespace SolreRio
 				using (System.IO.FileStream _FileStream = new System.IO.FileStream(gUserFilePath, System.IO.FileMode.Open))
 				{
 					_bFile = new Byte[_FileStream.Length];
-					_FileStream.Read(_bFile, 0, (int)_bFile.Length);
+					_FileStream.Read(_bFile, 0, _bFile.Length);
 					_FileStream.Close();
 				}
 

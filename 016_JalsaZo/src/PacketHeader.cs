@@ -123,8 +123,8 @@ namespace JalsaZo
                 data = new byte[headerData.Length + dataSize.Length + m_Data.Count];
 
                 headerData.CopyTo( data, 0 );
-                dataSize.CopyTo( data, ( int ) headerData.Length );
-                m_Data.CopyTo( data, ( int ) ( headerData.Length + dataSize.Length ) );
+                dataSize.CopyTo( data, headerData.Length );
+                m_Data.CopyTo( data, headerData.Length + dataSize.Length );
             }
 
             return data;
@@ -263,7 +263,7 @@ namespace JalsaZo
                     // Bytes after the data belong to the next packet and are passed back in
                     // pPacket. The size is clamped so the remainder buffer never gets a negative
                     // length.
-                    int arraySize = ( int ) pPacket.Length - packetStart;
+                    int arraySize = pPacket.Length - packetStart;
                     if ( arraySize < 0 )
                     {
                         arraySize = 0;
