@@ -21,8 +21,6 @@ namespace MiteNor.WPF.AttachedProperties
       private static readonly string Letters = "^[^IOili1]*$";
       private static readonly string File = "^[^\\\\/:*?\"<>|]*$";
 
-      private static Regex _RegEx;
-
       private static ToolTip _ToolTip = null;
       private static DispatcherTimer _timer = null;
 
@@ -86,24 +84,20 @@ namespace MiteNor.WPF.AttachedProperties
       private static void OnInputTypePropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
       {
          string inputType = e.NewValue as string;
-         // Blank values are ignored and names match without regard to case. An unknown name leaves
-         // _RegEx null, so Filter is then read as a list of banned characters.
+         // Blank values are ignored and names match without regard to case. An unknown name sets
+         // no pattern, so Filter is then read as a list of banned characters.
          if (string.IsNullOrWhiteSpace(inputType)) return;
-         _RegEx = null;
          switch (inputType.ToLower())
          {
             case "numbers":
-               _RegEx = new Regex(TextBoxFilter.Numbers);
                // Setting Filter as well runs OnFilterPropertyChanged, which hooks the input
                // handler.
                TextBoxFilter.SetFilter(sender, TextBoxFilter.Numbers);
                break;
             case "letters":
-               _RegEx = new Regex(TextBoxFilter.Letters);
                TextBoxFilter.SetFilter(sender, TextBoxFilter.Letters);
                break;
             case "file":
-               _RegEx = new Regex(TextBoxFilter.File);
                TextBoxFilter.SetFilter(sender, TextBoxFilter.File);
                break;
             default:
