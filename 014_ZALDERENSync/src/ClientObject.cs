@@ -290,7 +290,7 @@ namespace ZALDERENSync {
         /// <summary>
         /// Initiates efforts to determine if the service has hung after an ADLI file was received.
         /// </summary>
-        public void InitiateHax() {
+        public void StartHangCheck() {
             _lastFileCount = filecount;
             DebugLogger.Logger.Append(TITLE, "ADLI File Received", LogLevel.Minimal);
             _checkSuccess.AutoReset = true;

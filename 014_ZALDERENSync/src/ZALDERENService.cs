@@ -414,7 +414,7 @@ namespace ZALDERENSync
                 co.filecount++;
                 co.writeFileToPC(file);
                 co.callback.transactionUpdate(co.filecount, file.fileno);
-                if (file.filename.EndsWith(".adli")) { co.InitiateHax(); }
+                if (file.filename.EndsWith(".adli")) { co.StartHangCheck(); }
             }
             catch (Exception e) {
                 DebugLogger.Logger.Append(TITLE, e);
