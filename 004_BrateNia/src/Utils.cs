@@ -242,7 +242,8 @@ namespace BrateNia
                 compChars[i] = pByteArray[i];
             }
 
-            for (int i = pCurrentPattern.Length; i < pByteArray.Count; i++)
+            // The pass with i equal to Count compares the final window only.
+            for (int i = pCurrentPattern.Length; i <= pByteArray.Count; i++)
             {
                 //if byte array == pCurrentPattern then
                 if (ByteArraysEqual(compChars, pCurrentPattern))
@@ -274,16 +275,10 @@ namespace BrateNia
                         compChars[Index] = pByteArray[i - compChars.Length + Index + 1];
                     }
                 }
-                else
+                else if (i < pByteArray.Count)
                 {
                     ShuffleDown(compChars, pByteArray[i]);
                 }
-            }
-
-            if (ByteArraysEqual(compChars, pCurrentPattern))
-            {
-                pByteArray.RemoveRange(pByteArray.Count - compChars.Length, compChars.Length);
-                pByteArray.AddRange(pNewPattern);
             }
         }
 
