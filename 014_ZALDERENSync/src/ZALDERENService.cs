@@ -303,15 +303,10 @@ namespace ZALDERENSync
             // Authenticate the username against the list of validated usernames.
             if (string.IsNullOrWhiteSpace(idn)) { return ConnectionStatus.NoMatchingUsername; }
             idn = idn.ToLower();
-            bool known;
-            lock (userlistLock) { known = userlist.ContainsKey(idn); }
-            if (known || string.Equals(idn, defaultString, StringComparison.CurrentCultureIgnoreCase)) {
+            // getUser finds the id, or for the default id the first user, and gives null otherwise.
+            ClientObject co = getUser(idn);
+            if (co != null) {
                 // exists, continuing
-                ClientObject co = getUser(idn);
-                if (co == null) {
-                    DebugLogger.Logger.Append(TITLE, string.Format("at Auth {0}: NoUserName", idn), LogLevel.Standard);
-                    return ConnectionStatus.NoMatchingUsername;
-                }
                 if (co.IsSynced) {
                     DebugLogger.Logger.Append(TITLE, string.Format("at Auth {0}: UsernameinUse", idn), LogLevel.Standard);
                     return ConnectionStatus.UsernameInUse;
