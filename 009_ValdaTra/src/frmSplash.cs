@@ -280,7 +280,7 @@ namespace ValdaTra
 
         /// <summary>
         /// If the input userName parameter identifies a user that doesn't exist then that user is 
-        /// added to the admin group
+        /// added to the admin group while no real user exists, and to the user group after that
         /// </summary>
         /// <param name="userName"></param>
         /// <returns>true if the user was not found and has been created</returns>
@@ -290,7 +290,8 @@ namespace ValdaTra
                 return false;//found selected username
 
             //This has the effect of not causing an error when first running the manager. i.e., when the Users container is empty.
-            m_PermissionManager.AddUser(userName, "", new List<string> { "MiraTix Admin Group" }, new List<Permission>(), true);
+            string group = m_PermissionManager.GetAllUsers().Any(u => !u.IsAutoCreated) ? PermissionUtils.USER_GROUP : PermissionUtils.ADMIN_GROUP;
+            m_PermissionManager.AddUser(userName, "", new List<string> { group }, new List<Permission>(), true);
 
             return true;
         }//createUserIfNotFound
@@ -330,6 +331,7 @@ namespace ValdaTra
                 nUserId = m_PermissionManager.FindUser(Environment.UserName);
                 User CurrentUser = m_PermissionManager.GetUser(nUserId);
                 CurrentUser.ZALDERENSyncAlias = loginUser.Username;
+                CurrentUser.GroupAssociations = new List<string>(loginUser.GroupAssociations);
                 m_PermissionManager.SaveUsers();
 
                 //which means we need to copy any settings that were in the selected user account

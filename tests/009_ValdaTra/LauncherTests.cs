@@ -70,6 +70,23 @@ namespace MiraTix.Tests.Launcher
         }
 
         [Fact]
+        public void AWindowsUserNewToAnInstallWithRealUsersIsNoAdmin()
+        {
+            using (var admin = new TempFolder())
+            using (var splash = new frmSplash())
+            {
+                var users = new global::SolreRio.PermissionsManager(admin.Path, Environment.MachineName, Environment.UserName);
+                typeof(frmSplash).GetField("m_PermissionManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(splash, users);
+                var create = typeof(frmSplash).GetMethod("createUserIfNotFound", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.True((bool)create.Invoke(splash, new object[] { "first" }));
+                Assert.Equal(new[] { "MiraTix Admin Group" }, users.GetUser(users.FindUser("first")).GroupAssociations);
+                users.AddUser("boss", "pw", new System.Collections.Generic.List<string> { "MiraTix Admin Group" }, new System.Collections.Generic.List<global::SolreRio.Permission>());
+                Assert.True((bool)create.Invoke(splash, new object[] { "newcomer" }));
+                Assert.Equal(new[] { "MiraTix User Group" }, users.GetUser(users.FindUser("newcomer")).GroupAssociations);
+            }
+        }
+
+        [Fact]
         public void FormsProgramOlderThanTheMinimumIsRefused()
         {
             using (var splash = new frmSplash())
