@@ -140,12 +140,12 @@ namespace BrateNia {
             try {
                 // The store entry is closed only when SaveFile returns true. After that _formId is
                 // blank and a second Save throws. A failure or exception leaves the entry open, so
-                // Save can be tried again.
+                // Save can be tried again; an exception goes on to the caller.
                 if (_store.SaveFile(_formId, SerialiseBody(), Info.Serialise(), FilePath)) {
                     Close();
                 }
             } catch {
-                //callers problem.
+                throw;
             }
         }
 

@@ -77,6 +77,9 @@ namespace MiraTix.Tests.BrateNia
                 container.FilePath = dir.File("entry.frmx");
                 Assert.True(container.AddAttachment(image, "Front"));
                 container.Info.FormName = "Entry";
+                container.FilePath = Path.Combine(dir.Path, "missing", "entry.frmx");
+                Assert.ThrowsAny<IOException>(() => container.Save());
+                container.FilePath = dir.File("entry.frmx");
                 container.Save();
 
                 Assert.Equal("Entry", ZALDERENFile.GetFormTitle(container.FilePath));
