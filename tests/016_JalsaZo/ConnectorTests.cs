@@ -20,6 +20,12 @@ namespace MiraTix.Tests.JalsaZo
         public override string DecryptString(string pData) => Encoding.UTF8.GetString(DecryptBytes(Convert.FromBase64String(pData)));
     }
 
+    /// <summary>A cipher whose reads all fail.</summary>
+    internal class UnreadableSecurity : ReversingSecurity
+    {
+        public override byte[] DecryptBytes(byte[] pData) => throw new InvalidOperationException("unreadable");
+    }
+
     internal class SharedSecret : AAuthenticator
     {
         private readonly string _secret;
@@ -102,6 +108,32 @@ namespace MiraTix.Tests.JalsaZo
                 Assert.True(socket.ReceiveConnection(new IPEndPoint(IPAddress.Any, port), 5000, ref errors), errors);
                 connect.Join();
                 socket.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void StreamReleasesItsSocketAfterTooManyReceiveErrors()
+        {
+            int port = LoopbackServer.FreePort();
+            var socket = new global::JalsaZo.NonBlockingSockets.NonBlockingTCPSocket(new NoLog(), "socket");
+            using (var client = new System.Net.Sockets.TcpClient())
+            {
+                var connect = new Thread(() => { Thread.Sleep(300); client.Connect(IPAddress.Loopback, port); });
+                connect.Start();
+                string errors = string.Empty;
+                Assert.True(socket.ReceiveConnection(new IPEndPoint(IPAddress.Any, port), 5000, ref errors), errors);
+                connect.Join();
+                var type = typeof(TCPConnector).Assembly.GetType("JalsaZo.TCPConnector.NetworkStreamManager");
+                object stream = Activator.CreateInstance(type, new object[] { socket, new UnreadableSecurity(), "stream", new NoLog() });
+                new Thread(() => type.GetMethod("ReceivePacket").Invoke(stream, new object[] { PacketHeaderDefinition.SystemPacketType.AuthData, null, null })).Start();
+                var connected = type.GetProperty("Connected");
+                // Each read that cannot be decrypted is one error; the sixth shuts the stream down.
+                for (int i = 0; i < 8 && (bool)connected.GetValue(stream); i++)
+                {
+                    client.GetStream().WriteByte(1);
+                    Thread.Sleep(300);
+                }
+                Assert.True(LoopbackServer.WaitFor(() => !(bool)connected.GetValue(stream)));
             }
         }
 

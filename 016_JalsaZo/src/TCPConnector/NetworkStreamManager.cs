@@ -95,11 +95,11 @@ namespace JalsaZo.TCPConnector
             if (!m_ShuttingDown)
             {
                 // Set before the thread starts, so a second error cannot start a second shutdown
-                // thread. Because of this the thread's own Disconnect call sees the flag and does
-                // nothing.
+                // thread. The thread clears it again just before its own Disconnect call, which
+                // would otherwise see the flag and do nothing.
                 m_ShuttingDown = true;
 
-                ThreadStart ThreadMethod = new ThreadStart(Disconnect);
+                ThreadStart ThreadMethod = new ThreadStart(() => { m_ShuttingDown = false; Disconnect(); });
                 Thread ShutdownThread = new Thread(ThreadMethod);
                 ShutdownThread.Start();
             }
