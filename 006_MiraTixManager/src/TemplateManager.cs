@@ -88,10 +88,10 @@ namespace MiraTix.Manager
         /// </summary>
         public void UpdateTemplatesAsync()
         {
-            // Queues work only when no update thread is recorded, or the recorded one is neither
-            // Running nor Background. The field is set inside UpdateTemplates, so it stays null
-            // until the queued item actually starts.
-            if (_updateThread == null || (_updateThread.ThreadState != System.Threading.ThreadState.Running && _updateThread.ThreadState != System.Threading.ThreadState.Background))
+            // Queues work only when no update is recorded. The calling thread is recorded at once,
+            // so a second request cannot queue another update before this one starts; the
+            // update then records its own thread and clears the field when it ends.
+            if (Interlocked.CompareExchange(ref _updateThread, Thread.CurrentThread, null) == null)
             {
                 ThreadPool.QueueUserWorkItem(UpdateTemplates);
             }
@@ -264,16 +264,16 @@ namespace MiraTix.Manager
 
             InitLocalTemplates();
 
-            // Prefix match, so code "AB" also matches titles starting "ABC". Only the first match
-            // is examined, so this does not confirm that both a Start and an End template exist.
-            TemplateFile file = _localTemplates.FirstOrDefault(x => x.Title.StartsWith(formCodeAndVersion[0], StringComparison.CurrentCultureIgnoreCase));
+            // The titles are matched whole, as GetTemplateWithTitle looks them up: code "AB" needs
+            // "ABStart" and "ABEnd".
+            TemplateFile file = _localTemplates.FirstOrDefault(x => x.Title.Equals(formCodeAndVersion[0] + "Start", StringComparison.CurrentCultureIgnoreCase));
 
             if(file == null)
             { 
                 return false;
             }
 
-            return (file.Title.EndsWith("Start", StringComparison.CurrentCultureIgnoreCase) || file.Title.EndsWith("End", StringComparison.CurrentCultureIgnoreCase));
+            return _localTemplates.Any(x => x.Title.Equals(formCodeAndVersion[0] + "End", StringComparison.CurrentCultureIgnoreCase));
         }
 
         /// <summary>
@@ -318,8 +318,8 @@ namespace MiraTix.Manager
 
             InitLocalTemplates();
 
-            // Lazy query over the cached list instance. LoadLocalTemplates clears that same
-            // instance, so enumerating after a reload can yield nothing.
+            // Lazy query over the cached list instance. A reload or an addition puts a new list in
+            // its place, so this one is left as it was.
             return _localTemplates.Where(element => statesUsed.FirstOrDefault(s => s.Equals(element.State, StringComparison.CurrentCultureIgnoreCase)) != null)
                                     .GroupBy(element => element.Title)
                                     .Select(groups => groups.OrderByDescending(x => x.Version).First());
@@ -347,8 +347,9 @@ namespace MiraTix.Manager
 
             if (user != null)
             {
-                // A null state list means no state filtering: every server template is considered.
-                IEnumerable<string> statesUsed = user.CurrentRego.AvailableStates();
+                // A null state list, or no registration, means no state filtering: every server
+                // template is considered.
+                IEnumerable<string> statesUsed = user.CurrentRego?.AvailableStates();
 
                 if (statesUsed != null)
                 {
@@ -544,16 +545,15 @@ namespace MiraTix.Manager
         /// </summary>
         void LoadLocalTemplates()
         {
-            // Clearing first means the cache ends empty, not stale, when the folder has no
+            // A new list replaces the cached one whole, so a lookup on another thread still reads
+            // the list it started on. The cache ends empty, not stale, when the folder has no
             // templates. LoadTemplateFilesAtPath returns null in that case, hence the check below.
-            _localTemplates.Clear();
-
-
             List<TemplateFile> localTemplates = LoadTemplateFilesAtPath(_templatesFolder);
 
 
             if (localTemplates == null || localTemplates.Count == 0)
             {
+                _localTemplates = new List<TemplateFile>();
                 return;
             }
 
@@ -663,7 +663,7 @@ namespace MiraTix.Manager
             // Unlike LoadTemplateFilesAtPath, an exception from the TemplateFile constructor
             // propagates to the caller here.
             TemplateFile file = new TemplateFile(templateFilePath, true);
-            _localTemplates.Add(file);
+            _localTemplates = new List<TemplateFile>(_localTemplates) { file };
         }
 
         /// <summary>

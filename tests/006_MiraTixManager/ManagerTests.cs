@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using System.Xml.Serialization;
 using BrateNia;
 using MiraTix.CALTETIA.Common;
@@ -250,6 +255,9 @@ namespace MiraTix.Tests.Manager
             {
                 WriteTemplate(local.File("AU-VIC-RE-PM-001v1.0.0.adli"), "AU-VIC-RE-PM-001 @1.0.0");
                 WriteTemplate(local.File("AU-VIC-RE-PM-001v2.0.0.adli"), "AU-VIC-RE-PM-001 @2.0.0");
+                WriteTemplate(local.File("AU-VIC-RE-PM-001Startv1.0.0.adli"), "AU-VIC-RE-PM-001Start @1.0.0");
+                WriteTemplate(local.File("AU-VIC-RE-PM-001Endv1.0.0.adli"), "AU-VIC-RE-PM-001End @1.0.0");
+                WriteTemplate(local.File("AU-VIC-RE-PM-003Startv1.0.0.adli"), "AU-VIC-RE-PM-003Start @1.0.0");
                 string folder = Path.Combine(server.Path, "downloads", "definitions", "miratix");
                 Directory.CreateDirectory(folder);
                 WriteTemplate(Path.Combine(folder, "AU-VIC-RE-PM-002v1.5.0.adli"), "AU-VIC-RE-PM-002 @1.5.0");
@@ -259,13 +267,52 @@ namespace MiraTix.Tests.Manager
                 templates.TemplatesFolder = local.Path;
                 Assert.Equal("AU-VIC-RE-PM-001 @1.0.0", templates.GetTemplateWithTitle("AU-VIC-RE-PM-001 @1.5").FormTitle);
                 Assert.Equal("AU-VIC-RE-PM-001 @2.0.0", templates.GetTemplateWithTitle("AU-VIC-RE-PM-001 @Latest").FormTitle);
+                Assert.True(templates.HasStartAndEndWithTitle("AU-VIC-RE-PM-001 @1.0.0"));
+                Assert.False(templates.HasStartAndEndWithTitle("AU-VIC-RE-PM-003 @1.0.0"));
 
                 using (var http = new LoopbackServer("/usr/bin/python3", p => $"-m http.server --bind 127.0.0.1 --directory {server.Path} {p}"))
                 {
                     profile.LocalSettings.CurrentLocalSettings.ServerURL = $"http://127.0.0.1:{http.Port}";
                     Assert.Equal("AU-VIC-RE-PM-002 @1.5.0", templates.GetTemplateWithTitle("AU-VIC-RE-PM-002 @Latest").FormTitle);
                     Assert.True(File.Exists(local.File("AU-VIC-RE-PM-002v1.5.0.adli")));
+
+                    // The update fetches what the server's list offers (this user has no
+                    // registration), while lookups on another thread keep finding the local ones.
+                    string offered = Path.Combine(folder, "AU-VIC-RE-PM-005v1.0.0.adli");
+                    WriteTemplate(offered, "AU-VIC-RE-PM-005 @1.0.0");
+                    utils.SaveXml(Path.Combine(folder, TemplateManager.ServerTemplateMasterFile), new List<TemplateFile> { new TemplateFile(offered) });
+                    int misses = 0;
+                    bool done = false;
+                    var lookups = new Thread(() =>
+                    {
+                        while (!Volatile.Read(ref done))
+                            try { if (templates.GetTemplatePathWithTitle("AU-VIC-RE-PM-001 @1.0.0") == string.Empty) misses++; }
+                            catch (Exception) { misses++; }
+                    });
+                    lookups.Start();
+                    for (int i = 0; i < 10; i++)
+                        templates.UpdateTemplates();
+                    Volatile.Write(ref done, true);
+                    lookups.Join();
+                    Assert.True(File.Exists(local.File("AU-VIC-RE-PM-005v1.0.0.adli")));
+                    Assert.Equal(0, misses);
                 }
+
+                // A server that answers nothing holds the first update in its download; a second
+                // request waits for it instead of starting another.
+                var silent = new TcpListener(IPAddress.Loopback, 0);
+                silent.Start();
+                profile.LocalSettings.CurrentLocalSettings.ServerURL = $"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}";
+                templates.UpdateTemplatesAsync();
+                templates.UpdateTemplatesAsync();
+                var held = new List<TcpClient>();
+                for (var watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < 2000; Thread.Sleep(50))
+                    if (silent.Pending()) held.Add(silent.AcceptTcpClient());
+                Assert.Single(held);
+                held.ForEach(c => c.Close());
+                silent.Stop();
+                var updating = typeof(TemplateManager).GetField("_updateThread", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.True(LoopbackServer.WaitFor(() => updating.GetValue(templates) == null, 30000));
             }
         }
     }
