@@ -39,6 +39,8 @@ namespace DaldaNor
         [System.Runtime.InteropServices.DllImport("User32")]
         public static extern IntPtr FindWindow(string pClassName, string pWindowName);
         [System.Runtime.InteropServices.DllImport("User32")]
+        public static extern IntPtr FindWindowEx(IntPtr pParentHandle, IntPtr pChildAfter, string pClassName, string pWindowName);
+        [System.Runtime.InteropServices.DllImport("User32")]
         public static extern int ShowWindow(IntPtr pWindowHandle, int pShowCommand);
         [System.Runtime.InteropServices.DllImport("User32")]
         public static extern void GetClassName(IntPtr pWindowHandle, System.Text.StringBuilder pClassName, int pMaxLength);
@@ -227,8 +229,11 @@ namespace DaldaNor
             // Every check runs even after one fails, so the user sees a message for each
             // conflicting window and each one is brought forward with ShowWindow command 1.
             hwnd = FindWindow(null, AUTO_UPDATE_HIDDEN_WINDOW);
-            // FindWindow also finds this process's own marker window, so a match only counts when
-            // it is another instance's handle.
+            // FindWindow also finds this process's own marker window, which stands above an older
+            // instance's: the search then goes on below it. A match only counts when it is
+            // another instance's handle.
+            if (hwnd == pThis)
+                hwnd = FindWindowEx(IntPtr.Zero, pThis, null, AUTO_UPDATE_HIDDEN_WINDOW);
             if (hwnd != IntPtr.Zero && hwnd != pThis)
             {
                 MessageBox.Show("There is already a copy of the Auto-Updater open. You may not have more than 1 copy of the Auto-Updater open at a time.", "MiraTix Auto-Updater Already Open", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);

@@ -3,7 +3,8 @@
  * libUser32.so / libuser32.so for [DllImport("User32")] and [DllImport("user32.dll")].
  * A window made by CreateWindowEx is a file in a folder shared by all processes of the user,
  * holding its class and title, so FindWindow in another process finds it by title. A window
- * lives until its process ends. ShowWindow only reports whether the window exists.
+ * lives until its process ends. All windows are top-level and a new one goes on top, so a higher
+ * handle stands higher in the z-order. ShowWindow only reports whether the window exists.
  */
 #include <dirent.h>
 #include <errno.h>
@@ -74,8 +75,9 @@ void *CreateWindowEx(unsigned int exStyle, const char *className, const char *wi
     return (void *)(uintptr_t)handle;
 }
 
-/* The oldest live window whose class and title match; a NULL argument matches any. */
-void *FindWindow(const char *className, const char *windowName)
+/* The top-most live window below 'after' (0: from the top) whose class and title match; a NULL
+ * argument matches any. */
+static uintptr_t find_below(uintptr_t after, const char *className, const char *windowName)
 {
     char folder[NAME_MAX_LEN], cls[NAME_MAX_LEN], title[NAME_MAX_LEN];
     window_folder(folder, sizeof folder);
@@ -90,10 +92,22 @@ void *FindWindow(const char *className, const char *windowName)
         if (*end || handle == 0 || !read_window(handle, &pid, cls, title)) continue;
         if (className && strcmp(className, cls) != 0) continue;
         if (windowName && strcmp(windowName, title) != 0) continue;
-        if (found == 0 || handle < found) found = handle;
+        if (after && handle >= after) continue;
+        if (handle > found) found = handle;
     }
     closedir(dir);
-    return (void *)found;
+    return found;
+}
+
+void *FindWindow(const char *className, const char *windowName)
+{
+    return (void *)find_below(0, className, windowName);
+}
+
+/* The parent is not looked at: every window here is top-level. */
+void *FindWindowEx(void *parent, void *childAfter, const char *className, const char *windowName)
+{
+    return (void *)find_below((uintptr_t)childAfter, className, windowName);
 }
 
 int ShowWindow(void *window, int command)

@@ -121,6 +121,23 @@ namespace MiraTix.Tests.Updater
                 File.WriteAllText(bin.File("ZALDERENSilentFileCopier"), $"#!/bin/sh\nexec mono '{copier}' \"$@\"\n");
                 System.Diagnostics.Process.Start("/bin/chmod", $"+x '{bin.File("ZALDERENSilentFileCopier")}'").WaitForExit();
 
+                // While another updater runs (here a process holding its marker window), this one
+                // stops before it starts updating.
+                string marker = "import ctypes, time; u = ctypes.CDLL('" + site.App.File("libUser32.so") + "'); print(u.CreateWindowEx(0, b'STATIC', b'ZALDERENSmartAutoUpdateRunning', 0, 0, 0, 0, 0, None, None, None, None), flush=True); time.sleep(120)";
+                var other = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/usr/bin/python3", $"-c \"{marker}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+                System.Diagnostics.Process second = null;
+                try
+                {
+                    other.StandardOutput.ReadLine();
+                    second = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", $"\"{site.App.File("DaldaNor.exe")}\" /s") { UseShellExecute = false, WorkingDirectory = bin.Path });
+                    Assert.False(LoopbackServer.WaitFor(() => File.Exists(site.App.File("AutoUpdateRunning.run")), 5000));
+                }
+                finally
+                {
+                    foreach (var process in new[] { second, other })
+                        if (process != null && !process.HasExited) { process.Kill(); process.WaitForExit(); }
+                }
+
                 // Started from another folder, as the launcher starts it: the copier finds the list where the updater wrote it.
                 Launcher.LauncherTests.Run(Path.Combine(site.App.Path, "DaldaNor.exe"), "/s", bin.Path, bin.Path);
                 Assert.Equal("new readme", File.ReadAllText(site.App.File("readme.txt")));
