@@ -7,7 +7,8 @@ namespace ElneVo
 {
     /// <summary>
     /// Process-wide logger; the first instance created is kept for the life of the process and
-    /// later configuration calls cannot replace it.
+    /// later configuration calls cannot replace it. An instance read before any configuration
+    /// takes the first configuration made after it.
     /// </summary>
     public sealed class DebugLogger : ILogging
     {
@@ -16,6 +17,8 @@ namespace ElneVo
         private static readonly Object fileLock = new Object();
 
         private static volatile DebugLogger _DebugLoggerInstance;
+
+        private static volatile bool _isConfigured;
 
         private DebugLogger(string loggingProgram, string logDirectory, LogLevel logLevel)
         {
@@ -30,10 +33,13 @@ namespace ElneVo
             {
                 if (_DebugLoggerInstance == null)
                 {
-                    // Reading Logger before configuration pins an instance with level Off and an
-                    // empty directory, so SetDebugLoggerInstance afterwards returns that silent
-                    // logger instead of a new one.
-                    _DebugLoggerInstance = new DebugLogger(string.Empty, string.Empty, LogLevel.Off);
+                    lock (syncRoot)
+                    {
+                        // Reading Logger before configuration makes an instance with level Off and
+                        // an empty directory, which SetDebugLoggerInstance configures later.
+                        if (_DebugLoggerInstance == null)
+                            _DebugLoggerInstance = new DebugLogger(string.Empty, string.Empty, LogLevel.Off);
+                    }
                 }
 
                 return _DebugLoggerInstance;
@@ -42,7 +48,7 @@ namespace ElneVo
 
         public static DebugLogger SetDebugLoggerInstance(string loggingProgram, string logDirectory, LogLevel logLevel)
         {
-            if (_DebugLoggerInstance == null)
+            if (!_isConfigured)
             {
                 lock (syncRoot)
                 {
@@ -50,6 +56,13 @@ namespace ElneVo
                     // instance.
                     if (_DebugLoggerInstance == null)
                         _DebugLoggerInstance = new DebugLogger(loggingProgram, logDirectory, logLevel);
+                    else if (!_isConfigured)
+                    {
+                        _DebugLoggerInstance.LoggingProgram = loggingProgram;
+                        _DebugLoggerInstance.LogDirectory = logDirectory;
+                        _DebugLoggerInstance.LogLevel = logLevel;
+                    }
+                    _isConfigured = true;
                 }
             }
 

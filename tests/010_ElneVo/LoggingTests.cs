@@ -51,6 +51,33 @@ namespace MiraTix.Tests.ElneVo
         }
 
         [Fact]
+        public void ConfigurationMadeAfterTheLoggerWasReadIsKept()
+        {
+            using (var dir = new TempFolder())
+            {
+                // The logger is one per process: a domain of its own starts it unread.
+                var domain = AppDomain.CreateDomain("logging", null, AppDomain.CurrentDomain.SetupInformation);
+                try
+                {
+                    domain.SetData("dir", dir.Path);
+                    domain.DoCallBack(ReadThenConfigure);
+                    Func<string> read = () => { using (var reader = new StreamReader(new FileStream(Directory.GetFiles(dir.Path)[0], FileMode.Open, FileAccess.Read, FileShare.ReadWrite))) return reader.ReadToEnd(); };
+                    Assert.True(LoopbackServer.WaitFor(() => Directory.GetFiles(dir.Path).Length == 1 && read().Contains("|Log From prog:configured late")));
+                }
+                finally
+                {
+                    AppDomain.Unload(domain);
+                }
+            }
+        }
+
+        private static void ReadThenConfigure()
+        {
+            DebugLogger.Logger.Append("too early", LogLevel.Error);
+            DebugLogger.SetDebugLoggerInstance("prog", (string)AppDomain.CurrentDomain.GetData("dir"), LogLevel.Standard).Append("configured late", LogLevel.Error);
+        }
+
+        [Fact]
         public void NamesOfOneStepShareItsValueAndParseByName()
         {
             Assert.Equal(LogLevel.Off, LogLevel.None);
