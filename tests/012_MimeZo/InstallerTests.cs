@@ -66,7 +66,7 @@ namespace MiraTix.Tests.Installers
                 Assert.Equal(4, netsh.Lines.Length);
                 Assert.True(Firewall.DoesZALDERENSyncPortRuleExist());
                 Firewall.SetPortsToOpen(new[] { 8081 });
-                Assert.True(LoopbackServer.WaitFor(() => netsh.Lines.Any(l => l.Contains("firewall set rule name=ZALDERENSyncPortTCPIn8081"))));
+                Assert.True(LoopbackServer.WaitFor(() => netsh.Lines.Any(l => l.Contains("firewall set rule name=ZALDERENSyncPortTCPIn8081 new"))));
                 Assert.Equal(4, netsh.Lines.Length);
             }
         }

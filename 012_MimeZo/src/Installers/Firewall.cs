@@ -208,7 +208,7 @@ namespace MimeZo.Installers
             string command = string.Empty;
 
             // Output is not redirected or read, and a failure to start netsh is ignored.
-            command = string.Format("advfirewall firewall set rule name=ZALDERENSyncPortTCPIn{0} dir=in action=allow service=any protocol=tcp localport={0}", port.ToString());
+            command = string.Format("advfirewall firewall set rule name=ZALDERENSyncPortTCPIn{0} new dir=in action=allow service=any protocol=tcp localport={0}", port.ToString());
             ProcessStartInfo psi = new ProcessStartInfo("netsh");
             psi.Arguments = command;
             psi.CreateNoWindow = true;
