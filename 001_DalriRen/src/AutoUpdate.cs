@@ -411,6 +411,8 @@ namespace DalriRen
                     }
                     catch
                     {
+                        // Closed first: the open read stream would keep the delete from running.
+                        fsReader.Close();
                         File.Delete(pFilepath);
                         fvlLocalFiles = null;
                         //The file may be corrupt or in use
