@@ -137,15 +137,11 @@ namespace BrateNia {
                 throw new ObjectDisposedException("ZALDERENContainerFile", "Can not save a disposed object");
             }
             SetFormInfo();
-            try {
-                // The store entry is closed only when SaveFile returns true. After that _formId is
-                // blank and a second Save throws. A failure or exception leaves the entry open, so
-                // Save can be tried again; an exception goes on to the caller.
-                if (_store.SaveFile(_formId, SerialiseBody(), Info.Serialise(), FilePath)) {
-                    Close();
-                }
-            } catch {
-                throw;
+            // The store entry is closed only when SaveFile returns true. After that _formId is
+            // blank and a second Save throws. A failure or exception leaves the entry open, so
+            // Save can be tried again; an exception goes on to the caller.
+            if (_store.SaveFile(_formId, SerialiseBody(), Info.Serialise(), FilePath)) {
+                Close();
             }
         }
 
